@@ -1,0 +1,4 @@
+namespace BelneLia.TorroRex.ServiceHostWrapper
+{
+    public delegate bool ShouldStop();
+}
