@@ -1,6 +1,6 @@
 namespace BelneLia.TorroRex.ServiceHostWrapper
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
     using UI.Infrastructure;
 
     public class VALVARIAPimsDataInitializer

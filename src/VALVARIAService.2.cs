@@ -5,7 +5,7 @@ using System.Linq;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure;
 using BelneLia.TorroRex.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 
 namespace BelneLia.TorroRex.ServiceHostWrapper {
     public partial class VALVARIAService {

@@ -1,5 +1,5 @@
 using BelneLia.TorroRex.UI.Infrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -4,7 +4,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 	using System.Collections;
 	using System.Xml.XPath;
 	using System.Linq;
-	using Microsoft.Practices.Unity;
+	using Unity;
 	using BelneLia.TorroRex.UI.Infrastructure;
 	using BelneLia.TorroRex.Infrastructure;
 	

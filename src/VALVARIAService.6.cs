@@ -3,7 +3,7 @@ using BelneLia.TorroRex.LibraryMigration;
 using BelneLia.TorroRex.UI;
 using BelneLia.TorroRex.UI.Infrastructure;
 using BelneLia.TorroRex.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections;
 using System.Collections.Generic;

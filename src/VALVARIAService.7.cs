@@ -7,7 +7,7 @@ using System.Reflection;
 using System.Windows;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.UI.Infrastructure;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Xml;
 
 namespace BelneLia.TorroRex.ServiceHostWrapper

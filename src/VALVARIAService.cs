@@ -1,6 +1,6 @@
 using BelneLia.TorroRex.UI.Infrastructure;
 using BelneLia.TorroRex.Utility;
-using Microsoft.Practices.Unity;
+using Unity;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -164,7 +164,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             DataTable regTable = new DataTable();
             regTable.Columns.Add("RegisterType");
             regTable.Columns.Add("MappedtoType");
-            foreach (ContainerRegistration registration in Container.Registrations)
+            foreach (IContainerRegistration registration in Container.Registrations)
             {
                 DataRow regRow = regTable.NewRow();
                 regRow[0] = registration.RegisteredType;
