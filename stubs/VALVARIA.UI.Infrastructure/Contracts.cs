@@ -163,46 +163,6 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         void ExecuteImportExternalAssaySilence(VALVARIAAssayTemplate template, string path, List<string> names, List<Guid> ids);
     }
 
-    public enum PlotType
-    {
-        CutYield, PropProfCut, CumulativeDistillationAssay, ViscosityTemperatureProfPlot, CutVisPlot, PNAProf,
-        CutPropertyProf, MCMoldistResultProf, MCProbabilityProf, CutQuality, PropProfReCut
-    }
-
-    public class PlotProperty
-    {
-        public string Group { get; set; }
-        public string Property { get; set; }
-        public string Unit { get; set; }
-    }
-
-    public class MCSegmentObject
-    {
-        public string Name { get; set; }
-        public double Start { get; set; }
-        public double End { get; set; }
-    }
-
-    public class PlotPoint
-    {
-        public PlotPoint() { }
-        public PlotPoint(double x, double y) { X = x; Y = y; }
-        public double X { get; set; }
-        public double Y { get; set; }
-    }
-
-    public class PlotSeries
-    {
-        public string Name { get; set; }
-        public List<PlotPoint> Points { get; set; } = new List<PlotPoint>();
-    }
-
-    public class PlotData
-    {
-        public string Title { get; set; }
-        public List<PlotSeries> Series { get; set; } = new List<PlotSeries>();
-    }
-
     public enum VALVARIAPropertyDisplaySource { All, Input, Result }
 
     public class VALVARIAIndepProp
@@ -247,47 +207,5 @@ namespace BelneLia.TorroRex.UI.Infrastructure
     public interface IValvariaPimsServicer : IValvariaServicer
     {
         VALVARIAPimsServicerRunType RunType { get; set; }
-    }
-
-    public class VALVARIACrudeMapping
-    {
-        public string CrudeName { get; set; }
-        public string AssayName { get; set; }
-    }
-
-    public class VALVARIAPropertyMapping
-    {
-        public string PIMSPropertyCode { get; set; }
-        public string PropertyName { get; set; }
-    }
-
-    public class VALVARIAServiceMapping
-    {
-        public string BranchName { get; set; }
-        public List<VALVARIACrudeMapping> Crudes { get; set; } = new List<VALVARIACrudeMapping>();
-        public List<VALVARIAPropertyMapping> Properties { get; set; } = new List<VALVARIAPropertyMapping>();
-    }
-
-    public class VALVARIAPimsDataMapping : VALVARIAServiceMapping
-    {
-    }
-
-    public class VALVARIARecuttingResult
-    {
-        public string CrudeName { get; set; }
-        public string AssayName { get; set; }
-        public string TowerName { get; set; }
-        public string CutName { get; set; }
-        public double InitialTemperature { get; set; }
-        public double FinalTemperature { get; set; }
-        public string PropTag { get; set; }
-        public string PropName { get; set; }
-        public double Value { get; set; }
-    }
-
-    public class VALVARIARecuttingResultList
-    {
-        public string BranchName { get; set; }
-        public List<VALVARIARecuttingResult> Results { get; set; } = new List<VALVARIARecuttingResult>();
     }
 }

@@ -131,59 +131,6 @@ namespace BelneLia.TorroRex.Infrastructure
     }
 
     [DataContract]
-    public class PimsPropertyInstance
-    {
-        [DataMember] public PimsPropertyName Property { get; set; }
-    }
-
-    [DataContract]
-    public class PimsPropertyName
-    {
-        [DataMember] public string Name { get; set; }
-    }
-
-    [DataContract]
-    public class PimsPropInfo
-    {
-        [DataMember] public string PIMSPropertyCode { get; set; }
-        [DataMember] public PimsPropertyInstance AssayManagerPropInstance { get; set; }
-    }
-
-    [DataContract]
-    public class PimsCrude
-    {
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string AssayName { get; set; }
-        [DataMember] public bool InRecutList { get; set; }
-    }
-
-    [DataContract]
-    public class PimsTowerCut
-    {
-        [DataMember] public string Name { get; set; }
-        [DataMember] public double InitialTemperature { get; set; }
-        [DataMember] public double FinalTemperature { get; set; }
-    }
-
-    [DataContract]
-    public class PimsBranch
-    {
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string TowerName { get; set; }
-        [DataMember] public List<PimsCrude> Crudes { get; set; } = new List<PimsCrude>();
-        [DataMember] public List<PimsTowerCut> Cuts { get; set; } = new List<PimsTowerCut>();
-    }
-
-    [DataContract]
-    public class PimsTables
-    {
-        [DataMember] public string CurrentBranch { get; set; }
-        [DataMember] public List<PimsBranch> Branches { get; set; } = new List<PimsBranch>();
-        [DataMember] public List<PimsPropInfo> PropInfoList { get; set; } = new List<PimsPropInfo>();
-        [DataMember] public List<string> ExcelFiles { get; set; } = new List<string>();
-    }
-
-    [DataContract]
     public class ValvariaCase : IValvariaCase
     {
         [DataMember] public Guid uuid { get; set; } = Guid.NewGuid();
