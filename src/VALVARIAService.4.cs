@@ -240,9 +240,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 			}
 
 			IValvariaCase ac = vm.GetDataObject() as IValvariaCase;
-			// This call is traced as RemoveProperty even though it removes a cut; search the trace
-			// under that name for cut removals.
-			VALVARIAServiceTracer.AddInformation("RemoveProperty", new List<Type> { typeof(Guid), typeof(Guid), typeof(String), typeof(Int32) }, new ArrayList() { ac.uuid, GetAssayIDByAssayVMID(casevmid, assayvmid), vmtype, colindex }, new List<String> { "casevmid", GetJsonDescriptionByAssayVMID(casevmid, assayvmid), null, null });
+			VALVARIAServiceTracer.AddInformation("RemoveCut", new List<Type> { typeof(Guid), typeof(Guid), typeof(String), typeof(Int32) }, new ArrayList() { ac.uuid, GetAssayIDByAssayVMID(casevmid, assayvmid), vmtype, colindex }, new List<String> { "casevmid", GetJsonDescriptionByAssayVMID(casevmid, assayvmid), null, null });
 
 			IValvariaViewModel avm = vm.GetChildByUUID(assayvmid);
 			if (avm != null) {
@@ -256,8 +254,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 		}
 
 		/// <summary>
-		/// This overload looks up the table child but runs no command on it, so it changes nothing
-		/// beyond writing the trace entry.
+		/// This overload runs RemoveProperty with the row index itself as the command argument.
 		/// </summary>
 		public void RemoveProperty(Guid casevmid, Guid assayvmid, String vmtype, Int32 rowindex) {
 			IValvariaViewModel vm = Container.Resolve<IValvariaDocument>().GetViewModelByUUID(casevmid);
@@ -272,6 +269,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 			IValvariaViewModel avm = vm.GetChildByUUID(assayvmid);
 			if (avm != null) {
 				IValvariaViewModel rvm = avm.GetChildByType(vmtype);
+				if (rvm != null) {
+					rvm.RunCommand("RemoveProperty", rowindex);
+				}
 			}
 		}
 		public void	RemoveProperty(Guid casevmid, Guid assayvmid, String vmtype, VALVARIATableEditData editdata) {

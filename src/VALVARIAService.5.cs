@@ -23,9 +23,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
             
             VALVARIAServiceTracer.AddInformation("GetOverlapPlotData",
-                new List<Type>() { typeof(System.Guid), typeof(PlotType), typeof(System.Guid), typeof(List<System.Guid>), typeof(Dictionary<string, List<string>>), typeof(VALVARIARecuttingResultList), typeof(string) },
-                new ArrayList() { acse.uuid, type, GetAssayIDByAssayVMID(casevmid, assayvmids), tempRangeDic, recuttingresult, branchname },
-                new List<string>() { "casevmid", null, GetJsonDescriptionByAssayVMID(casevmid, assayvmids), null, null, null });
+                new List<Type>() { typeof(System.Guid), typeof(PlotType), typeof(List<System.Guid>), typeof(Dictionary<string, List<string>>), typeof(bool), typeof(VALVARIARecuttingResultList), typeof(string) },
+                new ArrayList() { acse.uuid, type, GetAssayIDByAssayVMID(casevmid, assayvmids), tempRangeDic, isSharpSeparation, recuttingresult, branchname },
+                new List<string>() { "casevmid", null, GetJsonDescriptionByAssayVMID(casevmid, assayvmids), null, null, null, null });
 
             List<System.Guid> assayids = new List<System.Guid>();
             // A null assayvmids means the default selection of the first two children of the

@@ -36,12 +36,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 return string.Empty;
             }
 
-            // Takes the first child whose data object is an assay and whose view model name equals
-            // that assay's name. Children that hold no assay are skipped.
+            // Takes the first child whose data object is an assay named assayname. Children that
+            // hold no assay are skipped.
             var assayvm = assayroot.Children.FirstOrDefault(vm => 
                 { 
                     var sourceassay = vm.GetDataObject() as IValvariaAssay;
-                    return sourceassay != null && string.Equals(vm.Name, sourceassay.Name);
+                    return sourceassay != null && string.Equals(assayname, sourceassay.Name);
                 });
             if (assayvm == null)
             {
@@ -91,7 +91,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 {
                     var sourceassay = vm.GetDataObject() as IValvariaAssay;
                     return sourceassay != null && sourceassay.Description.Status == ValvariaAssayStatus.Characterized
-                                    && string.Equals(vm.Name, sourceassay.Name);
+                                    && string.Equals(assayname, sourceassay.Name);
                 });
             if (assayvm == null)
             {
@@ -127,7 +127,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 var sourceassay = vm.GetDataObject() as IValvariaAssay;
                 return sourceassay != null && sourceassay.Description.Status == ValvariaAssayStatus.Characterized
-                                && string.Equals(vm.Name, sourceassay.Name);
+                                && string.Equals(assayname, sourceassay.Name);
             });
             if (assayvm == null)
             {
@@ -169,7 +169,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 var sourceassay = vm.GetDataObject() as IValvariaAssay;
                 return sourceassay != null && sourceassay.Description.Status == ValvariaAssayStatus.Characterized
-                                && string.Equals(vm.Name, sourceassay.Name);
+                                && string.Equals(assayname, sourceassay.Name);
             });
             if (assayvm == null)
             {
@@ -210,7 +210,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 var sourceassay = vm.GetDataObject() as IValvariaAssay;
                 return sourceassay != null && sourceassay.Description.Status == ValvariaAssayStatus.Characterized
-                                && string.Equals(vm.Name, sourceassay.Name);
+                                && string.Equals(assayname, sourceassay.Name);
             });
             if (assayvm == null)
             {
@@ -333,7 +333,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             var characterizeassay = assayroot.Children.FirstOrDefault(vm => 
                 { 
                     var sourceassay = vm.GetDataObject() as IValvariaAssay;
-                    return sourceassay != null && string.Equals(vm.Name, sourceassay.Name);
+                    return sourceassay != null && string.Equals(assayname, sourceassay.Name);
                 });
 
             characterizeassay.RunCommand("CharacterMatchWholeCrude", null);
@@ -375,7 +375,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
             var result = assayroot.GetDataString("SelectAssay");
 
-            return string.Empty;
+            return result;
         }
 
         /// <summary>
@@ -407,7 +407,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     return false;
                 }
 
-                return sourceassay != null && string.Equals(vm.Name, sourceassay.Name);
+                return sourceassay != null && string.Equals(assayname, sourceassay.Name);
             });
             if (assayvm == null)
             {

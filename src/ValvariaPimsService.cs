@@ -485,7 +485,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 return;
             }
-            VALVARIAServiceTracer.AddInformation("UpdateAllPimsCrudesInRecutList", new System.Collections.Generic.List<Type>() { typeof(string), typeof(Guid) }, new System.Collections.ArrayList() { caseId, assayBranchName }, new System.Collections.Generic.List<string> { "casevmid", null });
+            VALVARIAServiceTracer.AddInformation("UpdateAllPimsCrudesInRecutList", new System.Collections.Generic.List<Type>() { typeof(Guid), typeof(string) }, new System.Collections.ArrayList() { caseId, assayBranchName }, new System.Collections.Generic.List<string> { "casevmid", null });
             var service = Container.Resolve<IValvariaServicer>("VALVARIAServicer");
             VALVARIAServicerCommand command = new VALVARIAServicerCommand();
             command.Name = "UpdateAllPimsCrudesInRecutList";

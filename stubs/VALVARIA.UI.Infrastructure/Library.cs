@@ -28,6 +28,9 @@ namespace BelneLia.TorroRex.LibraryMigration
     {
         private readonly List<LibraryConfig> _configs = new List<LibraryConfig>();
 
+        [Unity.Dependency]
+        public IValvariaAssayLibraryManager LibraryManager { get; set; }
+
         public LibraryManageViewModel() : base("LibraryManageViewModel")
         {
             Build = () => { _configs.Clear(); _configs.AddRange(VALVARIALibraryConfiguration.Libraries.Where(l => !l.IsBuildIn)); };
@@ -42,9 +45,9 @@ namespace BelneLia.TorroRex.LibraryMigration
             {
                 var lc = (LibraryConfig)arg;
                 CaseFile.Write(new ValvariaCase { Name = lc.LibraryName }, lc.GetFullPath());
-                VALVARIALibraryConfiguration.Register(lc);
+                RegisterWithPrivilege(lc);
             });
-            On("add", arg => VALVARIALibraryConfiguration.Register((LibraryConfig)arg));
+            On("add", arg => RegisterWithPrivilege((LibraryConfig)arg));
             On("modify", arg =>
             {
                 foreach (var lc in (List<LibraryConfig>)arg)
@@ -56,6 +59,13 @@ namespace BelneLia.TorroRex.LibraryMigration
             });
             On("remove", arg => Unregister((List<LibraryConfig>)arg, false));
             On("delete", arg => Unregister((List<LibraryConfig>)arg, true));
+        }
+
+        private void RegisterWithPrivilege(LibraryConfig lc)
+        {
+            lc.OtherPartPrivilege = LibraryManager?.GetUserLibraryPrivilege(lc.GetFullPath());
+            lc.Access = (int)PrivilegeStringHelper.GetAccessType(lc.OtherPartPrivilege);
+            VALVARIALibraryConfiguration.Register(lc);
         }
 
         private static void Unregister(List<LibraryConfig> configs, bool deleteFiles)
