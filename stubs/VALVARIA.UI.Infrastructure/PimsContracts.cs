@@ -40,6 +40,8 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         public string PropTag { get; set; }
         public string PropName { get; set; }
         public double Value { get; set; }
+        /// <summary>Weight percent of the crude in the tower cut.</summary>
+        public double Yield { get; set; }
     }
 
     public class VALVARIARecuttingResultList
@@ -75,6 +77,7 @@ namespace BelneLia.TorroRex.Infrastructure
     {
         [DataMember] public string Name { get; set; }
         [DataMember] public string AssayName { get; set; }
+        [DataMember] public string TowerName { get; set; }
         [DataMember] public bool InRecutList { get; set; }
     }
 
@@ -87,12 +90,19 @@ namespace BelneLia.TorroRex.Infrastructure
     }
 
     [DataContract]
+    public class PimsTower
+    {
+        [DataMember] public string Name { get; set; }
+        [DataMember] public List<PimsTowerCut> Cuts { get; set; } = new List<PimsTowerCut>();
+    }
+
+    [DataContract]
     public class PimsBranch
     {
         [DataMember] public string Name { get; set; }
-        [DataMember] public string TowerName { get; set; }
         [DataMember] public List<PimsCrude> Crudes { get; set; } = new List<PimsCrude>();
-        [DataMember] public List<PimsTowerCut> Cuts { get; set; } = new List<PimsTowerCut>();
+        /// <summary>The results of the last recut of the branch.</summary>
+        [DataMember] public List<VALVARIARecuttingResult> Results { get; set; } = new List<VALVARIARecuttingResult>();
     }
 
     [DataContract]
@@ -100,8 +110,22 @@ namespace BelneLia.TorroRex.Infrastructure
     {
         [DataMember] public string CurrentBranch { get; set; }
         [DataMember] public List<PimsBranch> Branches { get; set; } = new List<PimsBranch>();
+        [DataMember] public List<PimsTower> Towers { get; set; } = new List<PimsTower>();
         [DataMember] public List<PimsPropInfo> PropInfoList { get; set; } = new List<PimsPropInfo>();
         [DataMember] public List<string> ExcelFiles { get; set; } = new List<string>();
-    }
 
+        [OnDeserialized]
+        void Complete(StreamingContext context)
+        {
+            Branches = Branches ?? new List<PimsBranch>();
+            Towers = Towers ?? new List<PimsTower>();
+            PropInfoList = PropInfoList ?? new List<PimsPropInfo>();
+            ExcelFiles = ExcelFiles ?? new List<string>();
+            foreach (var b in Branches)
+            {
+                b.Crudes = b.Crudes ?? new List<PimsCrude>();
+                b.Results = b.Results ?? new List<VALVARIARecuttingResult>();
+            }
+        }
+    }
 }
