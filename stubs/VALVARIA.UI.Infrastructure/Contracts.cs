@@ -1,6 +1,6 @@
 // Stand-in for the host assay-management application: the interfaces, commands, results and small
-// data types that the service host wrapper uses. Everything here is plain data; the work is done in
-// Model.cs, ViewModels.cs and Host.cs beside this file.
+// data types that the service host wrapper uses. Everything here is plain data; the work is done in the
+// model, view-model and host files beside this file.
 using System;
 using System.Collections.Generic;
 using System.Linq;
