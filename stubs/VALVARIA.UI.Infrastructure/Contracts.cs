@@ -187,7 +187,6 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         public void AddParameter<T>(T value) { _parameters.Add(value); }
         public IEnumerable<object> Parameters => _parameters;
         public int ParameterLength => _parameters.Count;
-        public object this[int index] => _parameters[index];
     }
 
     public class VALVARIAServicerCommand

@@ -22,7 +22,6 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         public string Name { get; set; }
         public string Type { get; }
         public object Data { get; set; }
-        public ValvariaViewModel Parent { get; private set; }
         public IList<IValvariaViewModel> Children { get; } = new List<IValvariaViewModel>();
         public bool IsDirty { get; set; }
         public Action Build { get; set; }
@@ -32,7 +31,6 @@ namespace BelneLia.TorroRex.UI.Infrastructure
 
         public ValvariaViewModel Add(ValvariaViewModel child)
         {
-            child.Parent = this;
             Children.Add(child);
             return child;
         }
@@ -60,13 +58,6 @@ namespace BelneLia.TorroRex.UI.Infrastructure
 
         public IEnumerable<IValvariaViewModel> Descendants() =>
             Children.SelectMany(c => new[] { c }.Concat((c as ValvariaViewModel)?.Descendants() ?? Enumerable.Empty<IValvariaViewModel>()));
-
-        public T Ancestor<T>() where T : class
-        {
-            for (var vm = Parent; vm != null; vm = vm.Parent)
-                if (vm.Data is T data) return data;
-            return null;
-        }
 
         public IValvariaViewModel GetChildByUUID(Guid id) => Descendants().FirstOrDefault(c => c.DataId == id);
         public IValvariaViewModel GetChildByType(string type) => Descendants().FirstOrDefault(c => c.Type == type);
