@@ -171,31 +171,24 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         internal static string DimensionOf(string propertyName) =>
             propertyName == "Temperature" ? "Temperature" : (ValvariaPropertyListOwner.Current?.FindProperty(propertyName) as ValvariaProperty)?.UnitDimensionName;
 
-        internal static string UnitOf(ValvariaCase c, string propertyName)
+        /// <summary>The unit a property is shown in: its dimension's unit in the case's unit set, or null.</summary>
+        static IValvariaUnitValue DisplayUnit(ValvariaCase c, string propertyName)
         {
             var dimension = DimensionOf(propertyName);
-            return dimension == null ? null : c.CurrentUnits?.GetUnitValueForDimension(dimension)?.Name;
+            return dimension == null ? null : c.CurrentUnits?.GetUnitValueForDimension(dimension);
         }
 
         internal static string WithUnit(ValvariaCase c, string propertyName)
         {
-            var unit = UnitOf(c, propertyName);
-            return unit == null ? propertyName : propertyName + " (" + unit + ")";
+            var unit = DisplayUnit(c, propertyName);
+            return unit == null ? propertyName : propertyName + " (" + unit.Name + ")";
         }
 
-        internal static double ToDisplay(ValvariaCase c, string propertyName, double value)
-        {
-            var dimension = DimensionOf(propertyName);
-            var unit = dimension == null ? null : c.CurrentUnits?.GetUnitValueForDimension(dimension);
-            return unit == null ? value : unit.ConvertSIToThis(value);
-        }
+        internal static double ToDisplay(ValvariaCase c, string propertyName, double value) =>
+            DisplayUnit(c, propertyName)?.ConvertSIToThis(value) ?? value;
 
-        internal static double FromDisplay(ValvariaCase c, string propertyName, double value)
-        {
-            var dimension = DimensionOf(propertyName);
-            var unit = dimension == null ? null : c.CurrentUnits?.GetUnitValueForDimension(dimension);
-            return unit == null ? value : unit.ConvertToSI(value);
-        }
+        internal static double FromDisplay(ValvariaCase c, string propertyName, double value) =>
+            DisplayUnit(c, propertyName)?.ConvertToSI(value) ?? value;
     }
 
     /// <summary>The property list of the running host, so unit lookups by property name need no container.</summary>

@@ -120,7 +120,7 @@ namespace BelneLia.TorroRex.UI.Infrastructure
                 var table = new TableModel();
                 foreach (var item in document.FilterItems)
                 {
-                    var unit = UnitNamed(item.Property, ValvariaUnitTable.Instance.FindUnitSet(null).GetUnitValueForDimension(DimensionOf(item.Property) ?? string.Empty)?.Name);
+                    var unit = ValvariaUnitTable.Instance.FindUnitSet(null).GetUnitValueForDimension(DimensionOf(item.Property) ?? string.Empty);
                     table.AddRow(item.Property, Format(unit?.ConvertSIToThis(item.Minimum) ?? item.Minimum), Format(unit?.ConvertSIToThis(item.Maximum) ?? item.Maximum), unit?.Name ?? string.Empty);
                 }
                 return table;
