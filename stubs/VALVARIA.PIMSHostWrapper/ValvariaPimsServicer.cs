@@ -172,22 +172,14 @@ namespace BelneLia.TorroRex.PIMSHostWrapper
                 foreach (var cut in tower.Cuts)
                     foreach (var p in properties)
                     {
-                        var values = assay.FindProperty(p.AssayManagerPropInstance.Property.Name)?.Values ?? new List<double?>();
-                        double sum = 0, weight = 0;
-                        for (int i = 0; i < assay.Cuts.Count && i < values.Count; i++)
-                        {
-                            var w = assay.YieldBetween(Math.Max(cut.InitialTemperature, assay.Cuts[i].InitialTemperature), Math.Min(cut.FinalTemperature, assay.Cuts[i].FinalTemperature));
-                            if (values[i] == null || w <= 0) continue;
-                            sum += w * values[i].Value;
-                            weight += w;
-                        }
-                        if (weight > 0)
+                        var value = assay.ValueOver(p.AssayManagerPropInstance.Property.Name, cut.InitialTemperature, cut.FinalTemperature);
+                        if (value.HasValue)
                             branch.Results.Add(new VALVARIARecuttingResult
                             {
                                 CrudeName = crude.Name, AssayName = assay.Name, TowerName = tower.Name, CutName = cut.Name,
                                 InitialTemperature = cut.InitialTemperature, FinalTemperature = cut.FinalTemperature,
                                 PropTag = p.PIMSPropertyCode, PropName = p.AssayManagerPropInstance.Property.Name,
-                                Value = sum / weight, Yield = assay.YieldBetween(cut.InitialTemperature, cut.FinalTemperature)
+                                Value = value.Value, Yield = assay.YieldBetween(cut.InitialTemperature, cut.FinalTemperature)
                             });
                     }
             }

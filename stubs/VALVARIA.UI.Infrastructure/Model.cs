@@ -118,6 +118,26 @@ namespace BelneLia.TorroRex.Infrastructure
         /// <summary>Weight yield (percent of crude) between two temperatures.</summary>
         public double YieldBetween(double initial, double final) => PercentAt(final) - PercentAt(initial);
 
+        /// <summary>
+        /// A property over a temperature range: the cut values (nulls left out) averaged by the yield
+        /// of each cut's overlap with the range, on the given basis (weight by default).
+        /// </summary>
+        public double? ValueOver(string property, double initial, double final, Func<double, double, double> yieldBetween = null)
+        {
+            double sum = 0, weight = 0;
+            var row = FindProperty(property);
+            for (int i = 0; i < Cuts.Count; i++)
+            {
+                double u = Math.Max(initial, Cuts[i].InitialTemperature), v = Math.Min(final, Cuts[i].FinalTemperature);
+                var value = row?.Values.ElementAtOrDefault(i);
+                var w = v > u ? (yieldBetween ?? YieldBetween)(u, v) : 0;
+                if (!value.HasValue || w <= 0) continue;
+                sum += w * value.Value;
+                weight += w;
+            }
+            return weight > 0 ? sum / weight : (double?)null;
+        }
+
         public static double Interpolate(double x, double x0, double y0, double x1, double y1) =>
             x1 == x0 ? y0 : y0 + (y1 - y0) * (x - x0) / (x1 - x0);
 

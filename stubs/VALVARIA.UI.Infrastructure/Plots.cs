@@ -194,23 +194,6 @@ namespace BelneLia.TorroRex.UI.Infrastructure
             return a.PercentAt(start) + Yield(a, start, t, volume);
         }
 
-        /// <summary>A property over a temperature range: the cuts' values averaged by the yield of their part of the range.</summary>
-        static double? RangeValue(ValvariaAssay a, string property, double t0, double t1, bool volume)
-        {
-            double sum = 0, weight = 0;
-            var row = a.FindProperty(property);
-            for (int i = 0; i < a.Cuts.Count; i++)
-            {
-                double u = Math.Max(t0, a.Cuts[i].InitialTemperature), v = Math.Min(t1, a.Cuts[i].FinalTemperature);
-                var value = row?.Values.ElementAtOrDefault(i);
-                var w = v > u ? Yield(a, u, v, volume) : 0;
-                if (!value.HasValue || w <= 0) continue;
-                sum += w * value.Value;
-                weight += w;
-            }
-            return weight > 0 ? sum / weight : (double?)null;
-        }
-
         /// <summary>
         /// The yield of range i of ranges sorted by initial temperature. Where it overlaps a
         /// neighbour, a sharp separation splits the overlap at its middle; otherwise the material
@@ -274,7 +257,7 @@ namespace BelneLia.TorroRex.UI.Infrastructure
             return new PlotData { Title = "Cut Quality", Series = p.Assays.SelectMany(a =>
             {
                 var cuts = RecutCuts(Recut(a, r).Where(x => string.IsNullOrEmpty(tower) || x.TowerName == tower));
-                return p.Properties.Select(x => Series(a.Name + " " + x.Property, cuts.Select(c => (c, v: RangeValue(a, x.Property, c.InitialTemperature, c.FinalTemperature, p.Volume)))
+                return p.Properties.Select(x => Series(a.Name + " " + x.Property, cuts.Select(c => (c, v: a.ValueOver(x.Property, c.InitialTemperature, c.FinalTemperature, (u, v) => Yield(a, u, v, p.Volume))))
                     .Where(c => c.v.HasValue).Select(c => new PlotPoint(Mid(p, a, c.c), Display(p, a, x.Property, x.Unit, c.v.Value), c.c.Name))));
             }).ToList() };
         }
