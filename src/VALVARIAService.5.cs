@@ -200,7 +200,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             // check the return value, not the result.
             result = 0;
             // The trace records result before conversion, so it always logs 0 here.
-            VALVARIAServiceTracer.AddInformation("ConvertValueToUnit", new List<Type>() { typeof(string), typeof(string), typeof(double), typeof(string), typeof(double) },
+            VALVARIAServiceTracer.AddInformation("ConvertValueToUnit", new List<Type>() { typeof(string), typeof(string), typeof(double), typeof(string), typeof(double).MakeByRefType() },
                 new ArrayList() { dimensionname, oldunit, value, targetunit, result }, new List<string>() { null, null ,null, null, null });
 
             IValvariaUnitTable unittable = Container.Resolve<IValvariaUnitTable>();

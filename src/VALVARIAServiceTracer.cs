@@ -221,7 +221,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
         private static object GetValue(VALVARIAService service, string jsonString, Type type, string description)
         {
-            DataContractJsonSerializer serializer = new DataContractJsonSerializer(type);
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(type.IsByRef ? type.GetElementType() : type);
             string json = jsonString;
             MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(json));
             object returnOjb = serializer.ReadObject(memoryStream);

@@ -85,7 +85,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             var expected = saved + ".expected";
             File.Move(saved, expected);
 
-            var service = TestHost.NewService(out _);
+            var service = new VALVARIAService();
+            service.Initialize(TestHost.UserJson(Path.GetDirectoryName(log)));
             Assert.Equal("True", service.InvokeMethodByJson(log, null));
             Assert.Null(service.Container.Resolve<IValvariaDocument>().GetCurrentCaseModel());
 
@@ -99,11 +100,38 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
         }
 
         [Fact]
+        public void ReplayRunsPastARecordedConvertValueToUnit()
+        {
+            var service = TestHost.NewService(out var folder);
+            var sample = TestHost.WriteSampleCase(folder);
+            var log = Path.Combine(folder, "log.json");
+            var saved = Path.Combine(folder, "saved.json");
+            service.StartRecord(log);
+            try
+            {
+                var caseId = service.OpenCaseFile(sample);
+                Assert.True(service.ConvertValueToUnit("Temperature", "C", 100, "F", out _));
+                service.RenameAssay(caseId, service.GetAllAssayInCaseForRecord(caseId)[0], "Brent 2");
+                service.SaveCase(caseId, saved);
+            }
+            finally
+            {
+                service.PouseRecord();
+            }
+            File.Delete(saved);
+
+            var replay = TestHost.NewService(out _);
+            Assert.Equal("True", replay.InvokeMethodByJson(log, null));
+            Assert.Contains("Brent 2\t", replay.GetAssaysSummary(replay.OpenCaseFile(saved)));
+        }
+
+        [Fact]
         public void ReplayStopsAfterTheCallShouldStopAnswersTrueFor()
         {
             var log = Record(out var saved);
             File.Delete(saved);
-            var service = TestHost.NewService(out _);
+            var service = new VALVARIAService();
+            service.Initialize(TestHost.UserJson(Path.GetDirectoryName(log)));
             var calls = 0;
             Assert.Equal(typeof(List<Guid>).ToString(), service.InvokeMethodByJson(log, () => ++calls == 2));
             Assert.False(File.Exists(saved));
