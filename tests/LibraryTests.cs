@@ -65,6 +65,24 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
         }
 
         [Fact]
+        public void CustomLibrariesAreKeptInTheCustomerPath()
+        {
+            var service = LibraryWithSample(out _, out var lc);
+            var gone = NewConfig(lc.FilePath);
+            service.CreateCustomLibrary(gone);
+            File.Delete(gone.GetFullPath());
+
+            var again = new VALVARIAService();
+            again.Initialize(TestHost.UserJson(lc.FilePath));
+            Assert.Contains(lc.LibraryName, again.GetLibraries());
+            Assert.Contains(again.GetCustomLibrarys().Rows, r => r.RowData[0] == lc.LibraryName);
+            Assert.Equal(new[] { "Name", "Brent", "Arab Light" }, again.GetAssayFromLibrary(lc.LibraryName).Rows.Select(r => r.RowData[0]));
+            Assert.Equal(new[] { true, false }, again.GetAllCostumerConfigs().Select(c => c.IsLoaded));
+
+            Assert.Empty(TestHost.NewService(out _).GetAllCostumerConfigs());
+        }
+
+        [Fact]
         public void UpdateCustomLibraryReadsPrivilegeFromTheFile()
         {
             var service = TestHost.NewService(out var folder);

@@ -1,9 +1,11 @@
 // Stand-in for the host application's assay libraries: a library is a file holding the same data
-// contracts as a case file, named by a LibraryConfig; the configuration keeps the registered ones.
+// contracts as a case file, named by a LibraryConfig; the configuration keeps the registered ones,
+// and the custom ones of the user in CustomLibraries.json in the user's CustomerPath.
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Runtime.Serialization.Json;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.LibraryMigration;
 using BelneLia.TorroRex.Localization;
@@ -16,9 +18,12 @@ namespace BelneLia.TorroRex.LibraryMigration
         public string FilePath { get; set; }
         public string FileName { get; set; }
         public bool IsBuildIn { get; set; }
-        public bool IsLoaded { get; set; }
-        public string OtherPartPrivilege { get; set; }
-        public int Access { get; set; }
+        private bool _isLoaded;
+        private string _otherPartPrivilege;
+        private int _access;
+        public bool IsLoaded { get => _isLoaded; set { _isLoaded = value; VALVARIALibraryConfiguration.SaveIfRegistered(this); } }
+        public string OtherPartPrivilege { get => _otherPartPrivilege; set { _otherPartPrivilege = value; VALVARIALibraryConfiguration.SaveIfRegistered(this); } }
+        public int Access { get => _access; set { _access = value; VALVARIALibraryConfiguration.SaveIfRegistered(this); } }
         public string GetFullPath() => Path.Combine(FilePath ?? string.Empty, FileName ?? string.Empty);
         public string LibraryName => Path.GetFileNameWithoutExtension(FileName ?? string.Empty);
     }
@@ -75,6 +80,7 @@ namespace BelneLia.TorroRex.LibraryMigration
                 VALVARIALibraryConfiguration.Libraries.RemoveAll(l => string.Equals(l.GetFullPath(), lc.GetFullPath(), StringComparison.OrdinalIgnoreCase));
                 if (deleteFiles && File.Exists(lc.GetFullPath())) File.Delete(lc.GetFullPath());
             }
+            VALVARIALibraryConfiguration.Save();
             VALVARIALibraryConfiguration.OnChanged();
         }
     }
@@ -168,14 +174,38 @@ namespace BelneLia.TorroRex.UI.Infrastructure
     {
         public static List<LibraryConfig> Libraries { get; } = new List<LibraryConfig>();
 
+        /// <summary>The options of the last document built; their CustomerPath holds the custom library configs.</summary>
+        public static IValvariaOptions Options { get; set; }
+        private static readonly DataContractJsonSerializer Serializer = new DataContractJsonSerializer(typeof(List<LibraryConfig>));
+        private static string ConfigFile() => Path.Combine(Options?.CustomerPath ?? Path.GetTempPath(), "CustomLibraries.json");
+
+        /// <summary>Writes the custom (not built-in) library configs to the user's file.</summary>
+        public static void Save()
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFile())));
+            using (var stream = File.Create(ConfigFile())) Serializer.WriteObject(stream, Libraries.Where(l => !l.IsBuildIn).ToList());
+        }
+
+        public static void SaveIfRegistered(LibraryConfig lc)
+        {
+            if (Libraries.Contains(lc)) Save();
+        }
+
         /// <summary>Raised when libraries are registered or unregistered, so the library views refresh.</summary>
         public static event Action Changed;
         public static void OnChanged() => Changed?.Invoke();
 
         public static void SetLibraryConfigService(ILibraryConfigService service)
         {
-            Libraries.RemoveAll(l => l.IsBuildIn);
-            Libraries.InsertRange(0, service.GetBuildInLibraries());
+            Libraries.Clear();
+            Libraries.AddRange(service.GetBuildInLibraries());
+            if (File.Exists(ConfigFile()))
+                using (var stream = File.OpenRead(ConfigFile()))
+                    foreach (var lc in (List<LibraryConfig>)Serializer.ReadObject(stream))
+                    {
+                        lc.IsLoaded &= File.Exists(lc.GetFullPath());
+                        Libraries.Add(lc);
+                    }
             OnChanged();
         }
 
@@ -184,6 +214,7 @@ namespace BelneLia.TorroRex.UI.Infrastructure
             Libraries.RemoveAll(l => string.Equals(l.GetFullPath(), lc.GetFullPath(), StringComparison.OrdinalIgnoreCase));
             lc.IsLoaded = File.Exists(lc.GetFullPath());
             Libraries.Add(lc);
+            Save();
             OnChanged();
         }
 
