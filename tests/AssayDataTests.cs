@@ -62,6 +62,32 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
         }
 
         [Fact]
+        public void DistillationAndLightEndsEditsShowInTheirTablesAndTheSavedCase()
+        {
+            var service = TestHost.OpenSample(out var caseId, out var folder);
+            var brent = service.GetAllAssayInCase(caseId)[0];
+            service.SetCurrentUnitSet(caseId, "Field");
+            const string Distillation = "VALVARIADistillationViewModel";
+            service.ChangeTableValue(caseId, brent, Distillation, 2, 1, "392", null);
+            Assert.Equal(new[] { "25", "356" }, Row(service.GetAssayDistillationTable(caseId, brent), 2));
+
+            service.SetInputTableEditable(caseId, brent);
+            service.ChangeTableValue(caseId, brent, Distillation, 2, 1, "392", null);
+            var edit = new VALVARIATableEditData { RowIndex = 1, ColIndex = 1, Value = "0.7" };
+            Assert.Contains("\"IsSuccess\":true", service.ChangeTableValue(caseId, brent, "VALVARIAPureComponentViewModel", edit));
+            Assert.Equal(new[] { "Propane", "0.7" }, Row(service.GetAssayPureComponentTable(caseId, brent), 1));
+            service.SetCurrentUnitSet(caseId, "SI");
+            Assert.Equal(new[] { "25", "200" }, Row(service.GetAssayDistillationTable(caseId, brent), 2));
+
+            var path = System.IO.Path.Combine(folder, "edited.json");
+            service.SaveCase(caseId, path);
+            var reopened = service.OpenCaseFile(path);
+            var copy = service.GetAllAssayInCase(reopened)[0];
+            Assert.Equal(new[] { "25", "200" }, Row(service.GetAssayDistillationTable(reopened, copy), 2));
+            Assert.Equal(new[] { "Propane", "0.7" }, Row(service.GetAssayPureComponentTable(reopened, copy), 1));
+        }
+
+        [Fact]
         public void PropertyListingsFollowTheSourceAndTheCaseUnits()
         {
             var service = TestHost.OpenSample(out var caseId, out _);
@@ -82,6 +108,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             service.SetCurrentUnitSet(caseId, "Field");
             Assert.Equal("lb/ft3", service.GetInputProperty(caseId)["Physical & Transport"].First(p => p.PropertyName == "StdLiquidDensity").PropertyUnit);
             Assert.Equal("F", service.GetCurrentUnit(caseId, "Temperature"));
+            viscosity = service.GetInputProperty(caseId)["Physical & Transport"].First(p => p.PropertyName == "Viscosity");
+            Assert.Equal(("F", "104"), (viscosity.ParameterUnit, viscosity.ParameterValue));
             Assert.Equal("Initial Temperature (F)", Row(service.GetAssayInputTable(caseId, service.GetAllAssayInCase(caseId)[0]), 1)[0]);
         }
 

@@ -54,6 +54,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             Assert.Equal(new[] { "Brent StdLiquidDensity", "Arab Light StdLiquidDensity" }, data.Series.Select(s => s.Name));
             Assert.Equal(new[] { 730.0, 840, 950 }, Ys(data.Series[0]));
             Assert.Equal(new[] { 378.15, 538.15, 798.15 }, Xs(data.Series[0]));
+            var summary = service.GetAssaysSummaryTableModel(caseId);
+            Assert.Equal(("Sulfur (fraction)", "0.004"), (summary.Rows[0].RowData[5], summary.Rows[1].RowData[5]));
         }
 
         [Fact]

@@ -78,8 +78,12 @@ namespace BelneLia.TorroRex.UI.Infrastructure
                 assay.Properties.RemoveAt((arg is VALVARIATableEditData edit ? edit.RowIndex : (int)arg) - 3);
                 c.IsDirty = true;
             });
-            WithTable(input.Add(new ValvariaViewModel("VALVARIADistillationViewModel", "Distillation", assay)), () => DistillationTable(c, assay.Distillation));
-            WithTable(input.Add(new ValvariaViewModel("VALVARIAPureComponentViewModel", "Light Ends", assay)), () => LightEndsTable(assay.LightEnds));
+            var distillation = WithTable(input.Add(new ValvariaViewModel("VALVARIADistillationViewModel", "Distillation", assay)), () => DistillationTable(c, assay.Distillation));
+            distillation.On("ModifyValue", arg => { if (editable) ModifyTableValue(c, (VALVARIATableEditData)arg, assay.Distillation,
+                (p, v) => p.Percent = Parse(v), (p, v) => p.Temperature = FromDisplay(c, "Temperature", Parse(v))); });
+            var lightEnds = WithTable(input.Add(new ValvariaViewModel("VALVARIAPureComponentViewModel", "Light Ends", assay)), () => LightEndsTable(assay.LightEnds));
+            lightEnds.On("ModifyValue", arg => { if (editable) ModifyTableValue(c, (VALVARIATableEditData)arg, assay.LightEnds,
+                (l, v) => l.Component = v, (l, v) => l.Value = Parse(v)); });
 
             var characterized = WithTable(vm.Add(new ValvariaViewModel("ValvariaCharacterizationViewModel", "Characterization", assay)),
                 () => InputTable(c, assay, assay.CharacterizedProperties ?? new List<AssayProperty>()));
@@ -128,6 +132,13 @@ namespace BelneLia.TorroRex.UI.Infrastructure
                 var property = assay.Properties[edit.RowIndex - 3];
                 property.Values[col] = string.IsNullOrEmpty(edit.Value) ? (double?)null : FromDisplay(c, property.Name, Parse(edit.Value));
             }
+            c.IsDirty = true;
+        }
+
+        /// <summary>An edit of a two-column table whose row r (after the header) shows rows[r - 1].</summary>
+        static void ModifyTableValue<T>(ValvariaCase c, VALVARIATableEditData edit, List<T> rows, Action<T, string> first, Action<T, string> second)
+        {
+            (edit.ColIndex == 0 ? first : second)(rows[edit.RowIndex - 1], edit.Value);
             c.IsDirty = true;
         }
 

@@ -41,7 +41,11 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         static string SummaryValue(ValvariaCase c, ValvariaAssay assay, string item)
         {
             var property = typeof(AssayDescription).GetProperty(item);
-            if (property != null) return Convert.ToString(property.GetValue(assay.Description), CultureInfo.InvariantCulture);
+            if (property != null)
+            {
+                var field = property.GetValue(assay.Description);
+                return field is double d ? Format(ToDisplay(c, item, d)) : Convert.ToString(field, CultureInfo.InvariantCulture);
+            }
             var value = WholeCrudeValue(assay, item);
             return value.HasValue ? Format(ToDisplay(c, item, value.Value)) : string.Empty;
         }

@@ -124,7 +124,13 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         private ValvariaViewModel _current;
         private ValvariaViewModel _library;
 
-        public ValvariaDocument(IUnityContainer container) { Container = container; ValvariaPropertyListOwner.Current = PropertyList; VALVARIALibraryConfiguration.Options = Options; }
+        public ValvariaDocument(IUnityContainer container)
+        {
+            Container = container;
+            ValvariaPropertyListOwner.Current = PropertyList;
+            VALVARIALibraryConfiguration.Options = Options;
+            ValvariaUnitTable.Instance.CurrentUnitSet = () => SelectedUnitSetCase;
+        }
 
         public IUnityContainer Container { get; }
         public ValvariaOptions Options { get; } = new ValvariaOptions { CustomerPath = Path.GetTempPath() };

@@ -87,6 +87,9 @@ namespace BelneLia.TorroRex.Infrastructure
         /// <summary>The global unit set, used by new cases.</summary>
         public string GlobalUnitSet { get; set; } = "SI";
 
+        /// <summary>The current case's unit set, or null for the global one; the document sets it.</summary>
+        public Func<string> CurrentUnitSet { get; set; } = () => null;
+
         public IValvariaUnitDimension FindDimension(string name) => _dimensions.FirstOrDefault(d => d.Name == name);
         public IValvariaUnitSet FindUnitSet(string name) => _unitSets.FirstOrDefault(s => s.Name == (name ?? GlobalUnitSet));
         public IEnumerable<string> UnitSetNames => _unitSets.Select(s => s.Name);
@@ -137,7 +140,16 @@ namespace BelneLia.TorroRex.Infrastructure
         public List<string> MethodList { get; set; } = new List<string>();
         public IEnumerable<string> Methods => MethodList;
         public string ParameterName { get; set; } = string.Empty;
-        public object ParameterDefaultValue { get; set; } = string.Empty;
+        private object _parameterDefaultValue = string.Empty;
+
+        /// <summary>A numeric default is set in the stored (SI) unit and given in the current unit set.</summary>
+        public object ParameterDefaultValue
+        {
+            get => _parameterDefaultValue is double d && ParameterUnits != null
+                ? Math.Round(ValvariaUnitTable.Instance.FindUnitSet(ValvariaUnitTable.Instance.CurrentUnitSet())?.GetUnitValueForDimension(ParameterUnitDimensionName)?.ConvertSIToThis(d) ?? d, 6)
+                : _parameterDefaultValue;
+            set => _parameterDefaultValue = value;
+        }
         public string UnitDimensionName { get; set; }
         public string ParameterUnitDimensionName { get; set; }
         public IValvariaUnitDimension Units => ValvariaUnitTable.Instance.FindDimension(UnitDimensionName);
