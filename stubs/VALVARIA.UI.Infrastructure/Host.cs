@@ -88,7 +88,7 @@ namespace BelneLia.TorroRex.Infrastructure
         {
             var c = (ValvariaCase)valvariaCase;
             if (string.IsNullOrEmpty(c.FilePath))
-                c.FilePath = Path.Combine(_document.Options.CustomerPath ?? Path.GetTempPath(), c.Name + ".json");
+                c.FilePath = _document.Options.CustomerFile(c.Name + ".json");
             CaseFile.Write(c, c.FilePath);
             c.IsDirty = false;
         }
@@ -115,6 +115,8 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         public bool IsAutoMation { get; set; }
         public void SetDataObject(string key, object value) => _data[key] = value;
         public object GetDataObject(string key) => _data.TryGetValue(key, out var value) ? value : null;
+        /// <summary>A file in the user's folder, or in the temporary folder when the user has none.</summary>
+        public string CustomerFile(string name) => Path.Combine(CustomerPath ?? Path.GetTempPath(), name);
     }
 
     /// <summary>The open cases, each with its view-model tree, and the library and planning-model views.</summary>

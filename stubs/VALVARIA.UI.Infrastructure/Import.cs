@@ -9,7 +9,6 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.Serialization;
-using System.Runtime.Serialization.Json;
 using BelneLia.TorroRex.Infrastructure;
 using FlexCel.XlsAdapter;
 
@@ -141,13 +140,9 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         {
             var vm = new ValvariaViewModel("VALVARIADownloadAssayViewModel");
             var history = new List<DownloadRecord>();
-            var serializer = new DataContractJsonSerializer(typeof(List<DownloadRecord>));
-            string HistoryFile() => Path.Combine(document.Options.CustomerPath ?? Path.GetTempPath(), "DownloadHistory.json");
+            string HistoryFile() => document.Options.CustomerFile("DownloadHistory.json");
             vm.On("InitializeDownloadHistory", _ =>
-            {
-                if (!File.Exists(HistoryFile())) { history = new List<DownloadRecord>(); return; }
-                using (var stream = File.OpenRead(HistoryFile())) history = (List<DownloadRecord>)serializer.ReadObject(stream);
-            });
+                history = File.Exists(HistoryFile()) ? CaseFile.Load<List<DownloadRecord>>(HistoryFile()) : new List<DownloadRecord>());
             vm.Answer("GetAllDownloadAssay", _ =>
             {
                 var table = new TableModel().AddRow("Address", "Assay", "Time");
@@ -171,8 +166,7 @@ namespace BelneLia.TorroRex.UI.Infrastructure
                     }
                     finally { File.Delete(local); }
                 }
-                Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(HistoryFile())));
-                using (var stream = File.Create(HistoryFile())) serializer.WriteObject(stream, history);
+                CaseFile.Write(history, HistoryFile());
                 return ids;
             });
             return vm;

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.Serialization.Json;
 using BelneLia.TorroRex.Infrastructure;
 using BelneLia.TorroRex.LibraryMigration;
 using BelneLia.TorroRex.Localization;
@@ -175,16 +174,11 @@ namespace BelneLia.TorroRex.UI.Infrastructure
         public static List<LibraryConfig> Libraries { get; } = new List<LibraryConfig>();
 
         /// <summary>The options of the last document built; their CustomerPath holds the custom library configs.</summary>
-        public static IValvariaOptions Options { get; set; }
-        private static readonly DataContractJsonSerializer Serializer = new DataContractJsonSerializer(typeof(List<LibraryConfig>));
-        private static string ConfigFile() => Path.Combine(Options?.CustomerPath ?? Path.GetTempPath(), "CustomLibraries.json");
+        public static ValvariaOptions Options { get; set; }
+        private static string ConfigFile() => Options.CustomerFile("CustomLibraries.json");
 
         /// <summary>Writes the custom (not built-in) library configs to the user's file.</summary>
-        public static void Save()
-        {
-            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(ConfigFile())));
-            using (var stream = File.Create(ConfigFile())) Serializer.WriteObject(stream, Libraries.Where(l => !l.IsBuildIn).ToList());
-        }
+        public static void Save() => CaseFile.Write(Libraries.Where(l => !l.IsBuildIn).ToList(), ConfigFile());
 
         public static void SaveIfRegistered(LibraryConfig lc)
         {
@@ -200,12 +194,11 @@ namespace BelneLia.TorroRex.UI.Infrastructure
             Libraries.Clear();
             Libraries.AddRange(service.GetBuildInLibraries());
             if (File.Exists(ConfigFile()))
-                using (var stream = File.OpenRead(ConfigFile()))
-                    foreach (var lc in (List<LibraryConfig>)Serializer.ReadObject(stream))
-                    {
-                        lc.IsLoaded &= File.Exists(lc.GetFullPath());
-                        Libraries.Add(lc);
-                    }
+                foreach (var lc in CaseFile.Load<List<LibraryConfig>>(ConfigFile()))
+                {
+                    lc.IsLoaded &= File.Exists(lc.GetFullPath());
+                    Libraries.Add(lc);
+                }
             OnChanged();
         }
 

@@ -181,20 +181,25 @@ namespace BelneLia.TorroRex.Infrastructure
     {
         public static ValvariaCase Read(string path)
         {
-            using (var stream = File.OpenRead(path))
-            {
-                var result = (ValvariaCase)new DataContractJsonSerializer(typeof(ValvariaCase)).ReadObject(stream);
-                result.FilePath = path;
-                return result;
-            }
+            var result = Load<ValvariaCase>(path);
+            result.FilePath = path;
+            return result;
         }
 
-        public static void Write(ValvariaCase valvariaCase, string path)
+        /// <summary>Data contracts read from a JSON file.</summary>
+        public static T Load<T>(string path)
+        {
+            using (var stream = File.OpenRead(path))
+                return (T)new DataContractJsonSerializer(typeof(T)).ReadObject(stream);
+        }
+
+        /// <summary>Data contracts written to a JSON file, its folder created when missing.</summary>
+        public static void Write<T>(T value, string path)
         {
             var folder = Path.GetDirectoryName(Path.GetFullPath(path));
             Directory.CreateDirectory(folder);
             using (var stream = File.Create(path))
-                new DataContractJsonSerializer(typeof(ValvariaCase)).WriteObject(stream, valvariaCase);
+                new DataContractJsonSerializer(typeof(T)).WriteObject(stream, value);
         }
 
         public static T Clone<T>(T value)
