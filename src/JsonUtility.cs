@@ -38,13 +38,18 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     stringbuilder.Append("[");
                     if (tarr.Count != 0)
                     {
-                        if (tarr[0].GetType() == typeof(JsonObject))
+                        if (tarr[0] is JsonObject)
                         {
                             for (int j = 0; j < tarr.Count; j++)
                             {
-                                JsonObject tObj = tarr[j] as JsonObject;
-
-                                tryFormat(tObj);
+                                if (tarr[j] is JsonObject tObj)
+                                {
+                                    tryFormat(tObj);
+                                }
+                                else
+                                {
+                                    stringbuilder.Append(tarr[j]?.ToString() ?? "null");
+                                }
                                 if (j != tarr.Count - 1)
                                 {
                                     stringbuilder.Append(",\n");
@@ -65,7 +70,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                                     stringbuilder.Append(Tabs(tabsNum));
                                 }
 
-                                stringbuilder.Append(tarr[j]);
+                                stringbuilder.Append(tarr[j]?.ToString() ?? "null");
                                 if (j != tarr.Count - 1)
                                 {
                                     stringbuilder.Append(",\n");
@@ -101,6 +106,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         public string Format(string stringJson)
         {
             stringbuilder = new StringBuilder();
+            tabsNum = 0;
             JsonObject root = JsonValue.Parse(stringJson) as JsonObject;
             tryFormat(root);
             return stringbuilder.ToString();

@@ -46,14 +46,13 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         }
 
         /// <summary>
-        /// Reads JSON for the data-contract type T from the whole string. The bytes are taken as
-        /// ASCII, so any non-ASCII character reaches the parser as '?'.
+        /// Reads JSON for the data-contract type T from the whole string, encoded as UTF-8.
         /// </summary>
         private T ConvertPimsString<T>(string pims)
             where T : class
         {
             var ser = new DataContractJsonSerializer(typeof(T));
-            var memoryStream = new MemoryStream(Encoding.ASCII.GetBytes(pims));
+            var memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(pims));
             return ser.ReadObject(memoryStream) as T;
         }
 

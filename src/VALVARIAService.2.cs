@@ -305,6 +305,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
             if (null == caseVM)
                 return String.Empty;
             IValvariaCase @case = caseVM.GetDataObject() as IValvariaCase;
+            if (null == @case)
+                return String.Empty;
             VALVARIAServiceTracer.AddInformation("GetCurrentUnit",
                                              new List<Type> {typeof(Guid), typeof(String)}, new ArrayList {@case.uuid, dimensionname},
                                              new List<String> {"casevmid", null});

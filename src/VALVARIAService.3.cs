@@ -23,7 +23,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             // calculation.
             Dictionary<string, List<VALVARIAIndepProp>> lstGroup = new Dictionary<string, List<VALVARIAIndepProp>>();
 
-            IValvariaCase afamcase = Container.Resolve<IValvariaDocument>().GetViewModelByUUID(casevmid).GetDataObject() as IValvariaCase;
+            IValvariaCase afamcase = Container.Resolve<IValvariaDocument>().GetViewModelByUUID(casevmid)?.GetDataObject() as IValvariaCase;
+            if (afamcase == null)
+            {
+                return lstGroup;
+            }
             // The trace records the case's data-object uuid, not the view-model id the caller
             // passed. This is why the matching description entry is the literal "casevmid".
             VALVARIAServiceTracer.AddInformation("ListProperties", new List<Type> { typeof(Guid), typeof(VALVARIAPropertyDisplaySource) }, new ArrayList { afamcase.uuid, source }, new List<string> { "casevmid", string.Empty });
@@ -55,8 +59,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     {
                         // IsFormula is tested first, so formula properties are taken without
                         // looking the group up in the filter. Only non-formula properties are
-                        // checked against the filter's name list for this group.
-                        if (prop.IsFormula || requiredgrouplist[group.Name].Contains(prop.Name))
+                        // checked against the filter's name list for this group; a group with no
+                        // list there takes none of them.
+                        if (prop.IsFormula || (requiredgrouplist.ContainsKey(group.Name) && requiredgrouplist[group.Name].Contains(prop.Name)))
                         {
                             VALVARIAIndepProp newprop = new VALVARIAIndepProp
                             {
@@ -506,6 +511,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 return false;
             }
             IValvariaCase afamcase = casevm.GetDataObject() as IValvariaCase;
+            if (afamcase == null)
+            {
+                return false;
+            }
             VALVARIAServiceTracer.AddInformation("SaveCase", new List<Type> { typeof(Guid), typeof(string) }, new ArrayList { afamcase.uuid, filepath}, new List<string> { "casevmid", null });
 
 

@@ -339,9 +339,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 					flashvm.RunCommand("DoFlashAssay", null);
 				}
 				// The characterization child is read after the flash and reset whether or not the
-				// flash child was found. It has no null check, so an assay without it throws here.
+				// flash child was found; an assay without it has nothing to reset.
 				IValvariaViewModel pnachvm = avm.GetChildByType("ValvariaCharacterizationViewModel");
-				pnachvm.RunCommand("ResetFlashVM", null);
+				if (pnachvm != null) {
+					pnachvm.RunCommand("ResetFlashVM", null);
+				}
 			}
 		}
 		
@@ -361,10 +363,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 				if (flashvm != null) {
 					flashvm.RunCommand("RestoreFlashData", null);
 				}
-				// As in DoFlashAssay, the characterization view model is reset after the restore
-				// and is assumed to exist.
+				// As in DoFlashAssay, the characterization view model, if any, is reset after the
+				// restore.
 				IValvariaViewModel pnachvm = avm.GetChildByType("ValvariaCharacterizationViewModel");
-				pnachvm.RunCommand("ResetFlashVM", null);
+				if (pnachvm != null) {
+					pnachvm.RunCommand("ResetFlashVM", null);
+				}
 			}
 		}
 

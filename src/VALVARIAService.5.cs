@@ -29,20 +29,20 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
             List<System.Guid> assayids = new List<System.Guid>();
             // A null assayvmids means the default selection of the first two children of the
-            // assays view model. Children that are not assays are skipped, so this can yield fewer
-            // than two ids.
+            // assays view model. Missing children and children that are not assays are skipped, so
+            // this can yield fewer than two ids.
             if (assayvmids == null)
             {   //default case
 
                 IValvariaViewModel assaysVM = casevm.Children.FirstOrDefault(vm => string.Equals(vm.Type, "VALVARIAAssaysViewModel"));
                 //Defaulty, only select two assay
-                IValvariaAssay assay = assaysVM.Children[0].GetDataObject() as IValvariaAssay;
+                IValvariaAssay assay = assaysVM?.Children.ElementAtOrDefault(0)?.GetDataObject() as IValvariaAssay;
                 if (assay != null)
                 {
                     assayids.Add(assay.uuid);
                 }
 
-                assay = assaysVM.Children[1].GetDataObject() as IValvariaAssay;
+                assay = assaysVM?.Children.ElementAtOrDefault(1)?.GetDataObject() as IValvariaAssay;
                 if (assay != null)
                 {
                     assayids.Add(assay.uuid);

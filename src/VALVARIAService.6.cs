@@ -31,6 +31,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             IValvariaViewModel caseValvaria = document.GetViewModelByUUID(casevmid);
             if (caseValvaria == null) return;
             IValvariaCase afamcase = caseValvaria.GetDataObject() as IValvariaCase;
+            if (afamcase == null) return;
             // The case's data uuid is traced in place of casevmid. The "casevmid" label marks that
             // first argument.
             VALVARIAServiceTracer.AddInformation("DeleteAssayFromLibrary", new List<Type>() { typeof(Guid), typeof(string), typeof(List<string>) }, new ArrayList() { afamcase.uuid, libraryname, assaynames }, new List<string>() { "casevmid", null, null });
@@ -215,10 +216,14 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             var resultids = createresult.Result as List<Guid>;
             List<Guid> ret = new List<Guid>();
             var document = Container.Resolve<IValvariaDocument>();
-            foreach (Guid assayvmid in resultids)
+            // No id list gives an empty list; an id with no assay view model is left out.
+            foreach (Guid assayvmid in resultids ?? new List<Guid>())
             {
                 IValvariaViewModel assayvm = document.GetAssayViewModelByUUID(assayvmid);
-                ret.Add(assayvm.DataId);
+                if (assayvm != null)
+                {
+                    ret.Add(assayvm.DataId);
+                }
             }
 
             return ret;

@@ -311,7 +311,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
         /// <summary>
         /// Runs CharacterMatchWholeCrude on one assay and returns its status text. It returns an
-        /// empty string if the case or the assays root is missing.
+        /// empty string if the case, the assays root or the named assay is missing.
         /// </summary>
         public string CharacterizeAssay(Guid casevmid, string characterizemethod, string assayname)
         {
@@ -335,6 +335,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     var sourceassay = vm.GetDataObject() as IValvariaAssay;
                     return sourceassay != null && string.Equals(assayname, sourceassay.Name);
                 });
+            if (characterizeassay == null)
+            {
+                return string.Empty;
+            }
 
             characterizeassay.RunCommand("CharacterMatchWholeCrude", null);
 

@@ -129,7 +129,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         }
 
         /// <summary>
-        /// Result keys are view IDs. Add throws if two stored IDs map to the same view ID.
+        /// Result keys are view IDs; a stored ID with no view model is left out. Add throws if two
+        /// stored IDs map to the same view ID.
         /// </summary>
         public Dictionary<Guid, double> GetAssayVMIDByAssayID(Dictionary<Guid, double> assayiddic)
         {
@@ -138,7 +139,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             foreach (KeyValuePair<Guid, double> kvp in assayiddic)
             {
                 IValvariaViewModel model = caseModel.GetAssayViewModelByUUID(kvp.Key);
-                resultdictionary.Add(model.DataId, kvp.Value);
+                if (model != null)
+                {
+                    resultdictionary.Add(model.DataId, kvp.Value);
+                }
             }
 
             return resultdictionary;
@@ -151,7 +155,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             foreach (Guid vid in assayidlist)
             {
                 IValvariaViewModel model = caseModel.GetAssayViewModelByUUID(vid);
-                result.Add(model.DataId);
+                result.Add(model == null ? Guid.Empty : model.DataId);
             }
 
             return result;
@@ -252,7 +256,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         public Guid GetAssayVMIDByIndex(int index)
         {
             IValvariaDocument caseModel = this.Container.Resolve<IValvariaDocument>();
-            var assayVMIDArray = GetAllAssayInCaseForRecord(caseModel.GetCurrentCaseModel().DataId).ToArray();
+            var assayVMIDArray = GetAllAssayInCaseForRecord(caseModel.GetCurrentCaseModel()?.DataId ?? Guid.Empty).ToArray();
             // Out-of-range indexes, including any index on a case with no assays, give Guid.Empty
             // rather than throwing. Valid positions are the same zero-based ones that
             // GetIndexByAssayVMID reports.

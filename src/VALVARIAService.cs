@@ -110,17 +110,17 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             if (!string.IsNullOrEmpty(args))
             {
                 // Anything that parses but is not a JSON object gives null here, which skips the
-                // unit set.
+                // unit set. A missing "UnitSet" key keeps the default.
                 var root = JsonObject.Parse(args) as JsonObject;
 
-                if (root != null)
+                if (root != null && root.ContainsKey("UnitSet"))
                 {
                     unitSet = GetUnitSet(root);
                 }
 
-                // Null when the JSON has no "UserInformation" key; an empty
+                // Null when the JSON is not an object or has no "UserInformation" key; an empty
                 // VALVARIAUserInformation when that key holds something other than an object.
-                userInfo = GetUserInformation(root);
+                userInfo = root == null ? null : GetUserInformation(root);
             }
 
             //Init
@@ -336,6 +336,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             }
 
             var valvariaCase = vm.GetDataObject() as IValvariaCase;
+            if (valvariaCase == null)
+            {
+                return assayguidlist;
+            }
                 
             VALVARIAServiceTracer.AddInformation("GetAllAssayInCase",
                 new List<System.Type> { typeof(Guid) }, new ArrayList { valvariaCase.uuid }, new List<string> { "casevmid" });
@@ -533,24 +537,30 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 return assayguidlist;
             }
 
-            // Copies happen between OpenForCopy and CloseOutLibrary.
+            // Copies happen between OpenForCopy and CloseOutLibrary; the library is closed even
+            // when a copy throws.
             library.OpenForCopy();
 
             List<Guid> copyIds = new List<Guid>();
-            //Loop the copy in to case.
-            foreach (string name in assayname)
+            try
             {
-                // The name is checked against the case on each pass, and each copy joins the case,
-                // so repeated names in assayname get distinct suffixes.
-                string newname = GetCorrectAssayName(name, valvariaCase);
-                var aa = library.CopyToCase(name, valvariaCase, newname);
-                copyIds.Add(aa.uuid);
+                //Loop the copy in to case.
+                foreach (string name in assayname)
+                {
+                    // The name is checked against the case on each pass, and each copy joins the case,
+                    // so repeated names in assayname get distinct suffixes.
+                    string newname = GetCorrectAssayName(name, valvariaCase);
+                    var aa = library.CopyToCase(name, valvariaCase, newname);
+                    copyIds.Add(aa.uuid);
 
-                // The source is recorded as the display text, not the internal library name.
-                aa.Description.FromSource = libraryname;
+                    // The source is recorded as the display text, not the internal library name.
+                    aa.Description.FromSource = libraryname;
+                }
             }
-
-            library.CloseOutLibrary();
+            finally
+            {
+                library.CloseOutLibrary();
+            }
 
             if (vm != null)
             {
@@ -676,6 +686,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             }
 
             var valvariaCase = vm.GetDataObject() as IValvariaCase;
+            if (valvariaCase == null)
+            {
+                return string.Empty;
+            }
 
             VALVARIAServiceTracer.AddInformation("GetAssaysSummary",
                 new List<System.Type> { typeof(Guid) }, new ArrayList { valvariaCase.uuid }, new List<string> { "casevmid" });

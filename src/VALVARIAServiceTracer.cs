@@ -46,22 +46,22 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 if (fsw.Length == 0)
                 {
-                    byte[] rout = Encoding.Default.GetBytes(js.Format(jsonString.ToString()));
+                    byte[] rout = Encoding.UTF8.GetBytes(js.Format(jsonString.ToString()));
                     fsw.Write(rout, 0, rout.Length);
                 }
                 fsw.Seek(-4, SeekOrigin.End);
                 byte[] array = new byte[4];
                 int off = fsw.Read(array, 0, 4);
-                string lastStr = Encoding.Default.GetString(array);
+                string lastStr = Encoding.UTF8.GetString(array);
                 fsw.Seek(-3, SeekOrigin.End);
                 byte[] add = null;
                 if (lastStr.Equals("[]\n}"))
                 {
-                    add = Encoding.Default.GetBytes(js.Format1(record.ToString()) + "]\n}");
+                    add = Encoding.UTF8.GetBytes(js.Format1(record.ToString()) + "]\n}");
                 }
                 else
                 {
-                    add = Encoding.Default.GetBytes(",\n\t" + js.Format1(record.ToString()) + "]\n}");
+                    add = Encoding.UTF8.GetBytes(",\n\t" + js.Format1(record.ToString()) + "]\n}");
                 }
                 fsw.Write(add, 0, add.Length);
             }

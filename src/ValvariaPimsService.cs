@@ -173,13 +173,15 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
         /// <summary>
         /// Reads JSON from a file in the folder of the executing assembly. The file must exist or
-        /// FileStream throws.
+        /// FileStream throws; the file is closed either way.
         /// </summary>
         private T Deserialize2<T>(string fileName)
         {
-            FileStream ms = new FileStream(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), fileName), FileMode.Open, FileAccess.Read);
-            DataContractJsonSerializer json = new DataContractJsonSerializer(typeof(T));
-            return (T)json.ReadObject(ms);
+            using (FileStream ms = new FileStream(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), fileName), FileMode.Open, FileAccess.Read))
+            {
+                DataContractJsonSerializer json = new DataContractJsonSerializer(typeof(T));
+                return (T)json.ReadObject(ms);
+            }
         }
 
         /// <summary>
@@ -464,10 +466,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
             foreach (var recut in recuttingResultList.Results)
             {
-                // Every result's PropTag must be a key in the map. A tag with no mapped property
-                // throws KeyNotFoundException, and by then the field already holds the partly
-                // named list.
-                recut.PropName = propInfoDic[recut.PropTag];
+                // A tag with no mapped property keeps the name the result came with.
+                if (propInfoDic.TryGetValue(recut.PropTag, out var propName))
+                {
+                    recut.PropName = propName;
+                }
             }
 
             return recuttingResultList;

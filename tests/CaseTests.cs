@@ -57,6 +57,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             Assert.Empty(service.GetAllAssayInCase(Guid.NewGuid()));
             Assert.Empty(service.GetAllAssayInCaseForRecord(Guid.NewGuid()));
             Assert.Equal("", service.GetAssaysSummary(Guid.NewGuid()));
+            Assert.Empty(service.GetAllProperty(Guid.NewGuid()));
+            Assert.Equal(Guid.Empty, service.GetAssayVMIDByIndex(0));
         }
 
         [Fact]
@@ -66,6 +68,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             var saved = Path.Combine(folder, "saved.json");
             var savedAs = Path.Combine(folder, "saved-as.json");
             Assert.True(service.SaveCase(caseId, saved));
+            Assert.False(service.SaveCase(service.GetAllAssayInCase(caseId)[0], savedAs));
             service.PimsService.SaveCaseAs(caseId, savedAs);
             Assert.Equal(AssayUuids(service, caseId), AssayUuids(service, service.OpenCaseFile(saved)));
             Assert.Equal(AssayUuids(service, caseId), AssayUuids(service, service.OpenCaseFile(savedAs)));

@@ -43,6 +43,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             Assert.Equal("Normal", service.GetAssaySummary(caseId, service.GetAllAssayInCase(caseId)[0]).Status);
             Assert.Equal("Brent:Characterized;Arab Light:Characterized", service.CharacterizeAssay(caseId, "CharacterMatchWholeCrude", new List<string> { "Brent", "Arab Light" }));
             Assert.Equal("", service.CharacterizeAssay(Guid.NewGuid(), "CharacterMatchWholeCrude", "Brent"));
+            Assert.Equal("", service.CharacterizeAssay(caseId, "CharacterMatchWholeCrude", "Maya"));
         }
 
         [Fact]

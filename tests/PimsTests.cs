@@ -51,6 +51,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             Assert.Equal(VALVARIAPimsServicerRunType.AddTablesRefreshGrid, service.Container.Resolve<IValvariaPimsServicer>("VALVARIAPimsServicer").RunType);
             Assert.NotEqual(Guid.Empty, service.GetReCutViewModelId("Branch B"));
             Assert.Equal(Guid.Empty, service.GetReCutViewModelId("Branch C"));
+            service.PimsService.InitializePimsData(caseId, Data(null, "[{\"Name\":\"Raffinerie Köln\"}]"));
+            Assert.Equal("Raffinerie Köln", service.PimsService.GetDefaultAssayBranchName(caseId));
         }
 
         [Fact]

@@ -93,6 +93,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             var fromRecut = service.GetOverlapPlotData(caseId, PlotType.CutQuality, null, null, true, Recut(), "B1").Series[0];
             Assert.Equal(new[] { "LN", "HV", "VR" }, fromRecut.Points.Select(p => p.Label));
             Assert.Null(service.GetOverlapPlotData(caseId, PlotType.CutYield, null, ranges, true, null, "B1"));
+            service.DeleteAssay(caseId, service.GetAllAssayInCase(caseId)[1]);
+            Assert.Equal(new[] { 25.0, 75 }, Ys(service.GetOverlapPlotData(caseId, PlotType.CutQuality, null, ranges, true, null, "B1").Series.Single()));
         }
 
         [Fact]

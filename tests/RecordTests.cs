@@ -111,7 +111,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
             {
                 var caseId = service.OpenCaseFile(sample);
                 Assert.True(service.ConvertValueToUnit("Temperature", "C", 100, "F", out _));
-                service.RenameAssay(caseId, service.GetAllAssayInCaseForRecord(caseId)[0], "Brent 2");
+                service.RenameAssay(caseId, service.GetAllAssayInCaseForRecord(caseId)[0], "Brent Köln");
                 service.SaveCase(caseId, saved);
             }
             finally
@@ -122,7 +122,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper.Tests
 
             var replay = TestHost.NewService(out _);
             Assert.Equal("True", replay.InvokeMethodByJson(log, null));
-            Assert.Contains("Brent 2\t", replay.GetAssaysSummary(replay.OpenCaseFile(saved)));
+            Assert.Contains("Brent Köln\t", replay.GetAssaysSummary(replay.OpenCaseFile(saved)));
         }
 
         [Fact]
