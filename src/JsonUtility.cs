@@ -8,7 +8,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
     {
         private StringBuilder stringbuilder;
         private int tabsNum;
-        private void tryFormat(JsonObject jObject)
+        private void FormatObject(JsonObject jObject)
         {
             stringbuilder.Append("{");
             stringbuilder.Append("\n");
@@ -26,7 +26,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 else if (tmp.GetType() == typeof(JsonObject))
                 {
                     JsonObject tjs = tmp as JsonObject;
-                    tryFormat(tjs);
+                    FormatObject(tjs);
                 }
                 else if (tmp.GetType() == typeof(JsonPrimitive))
                 {
@@ -44,7 +44,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                             {
                                 if (tarr[j] is JsonObject tObj)
                                 {
-                                    tryFormat(tObj);
+                                    FormatObject(tObj);
                                 }
                                 else
                                 {
@@ -99,7 +99,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             stringbuilder = new StringBuilder();
             tabsNum = 1;
             JsonObject root = JsonValue.Parse(stringJson) as JsonObject;
-            tryFormat(root);
+            FormatObject(root);
             return stringbuilder.ToString();
         }
 
@@ -108,7 +108,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             stringbuilder = new StringBuilder();
             tabsNum = 0;
             JsonObject root = JsonValue.Parse(stringJson) as JsonObject;
-            tryFormat(root);
+            FormatObject(root);
             return stringbuilder.ToString();
         }
 

@@ -15,7 +15,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
     internal class VALVARIAServiceTracer
     {
         private static bool tracerFlag;
-        private static JsonObject jsonString;
+        private static JsonObject traceRoot;
         private static JsonArray methodsArray;
         private static string fileAddressFinal;
         private static string userID;
@@ -46,8 +46,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 if (fsw.Length == 0)
                 {
-                    byte[] rout = Encoding.UTF8.GetBytes(js.Format(jsonString.ToString()));
-                    fsw.Write(rout, 0, rout.Length);
+                    byte[] rootBytes = Encoding.UTF8.GetBytes(js.Format(traceRoot.ToString()));
+                    fsw.Write(rootBytes, 0, rootBytes.Length);
                 }
                 fsw.Seek(-4, SeekOrigin.End);
                 byte[] array = new byte[4];
@@ -90,15 +90,15 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             fileAddressFinal = fileAddress;
             userID = userid;
             tracerFlag = true;
-            jsonString = new JsonObject();
+            traceRoot = new JsonObject();
             methodsArray = new JsonArray();
-            jsonString.Add("user_id", userID);
-            jsonString.Add("methods", methodsArray);
+            traceRoot.Add("user_id", userID);
+            traceRoot.Add("methods", methodsArray);
             JsonUtility js = new JsonUtility();
-            File.WriteAllText(fileAddressFinal, js.Format(jsonString.ToString()));
+            File.WriteAllText(fileAddressFinal, js.Format(traceRoot.ToString()));
         }
 
-        public static void PouseRecord()
+        public static void PauseRecord()
         {
             if (tracerFlag.Equals(true))
             {
@@ -224,11 +224,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(type.IsByRef ? type.GetElementType() : type);
             string json = jsonString;
             MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(json));
-            object returnOjb = serializer.ReadObject(memoryStream);
+            object returnObj = serializer.ReadObject(memoryStream);
             memoryStream.Close();
             if (string.IsNullOrEmpty(description))
             {
-                return returnOjb;
+                return returnObj;
             }
             IValvariaDocument document = service.Container.Resolve<IValvariaDocument>();
             //特殊情况处理
@@ -268,18 +268,18 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 case "casevmid":
                     return document.GetCurrentCaseModel().DataId;
                 case "assayvmidlist":
-                    return service.GetAssayVMIDByAssayID((List<Guid>)returnOjb);
+                    return service.GetAssayVMIDByAssayID((List<Guid>)returnObj);
                 case "assayvmid":
-                    return service.GetAssayVMIDByAssayID((Guid)returnOjb);
+                    return service.GetAssayVMIDByAssayID((Guid)returnObj);
                 case "assayvmiddictionary":
-                    return service.GetAssayVMIDByAssayID((Dictionary<Guid, double>)returnOjb);
+                    return service.GetAssayVMIDByAssayID((Dictionary<Guid, double>)returnObj);
                 case "unitset name":
                     return (JsonValue.Parse(jsonString)).ReadAs(typeof(string));
                 default:
-                    int vesion;
-                    if (int.TryParse(description, out vesion))
+                    int index;
+                    if (int.TryParse(description, out index))
                     {
-                        return service.GetAssayVMIDByIndex(vesion);
+                        return service.GetAssayVMIDByIndex(index);
                     }
                     break;
             }

@@ -175,7 +175,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         /// Reads JSON from a file in the folder of the executing assembly. The file must exist or
         /// FileStream throws; the file is closed either way.
         /// </summary>
-        private T Deserialize2<T>(string fileName)
+        private T DeserializeFile<T>(string fileName)
         {
             using (FileStream ms = new FileStream(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), fileName), FileMode.Open, FileAccess.Read))
             {
