@@ -340,9 +340,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 				}
 				// The characterization child is read after the flash and reset whether or not the
 				// flash child was found; an assay without it has nothing to reset.
-				IValvariaViewModel pnachvm = avm.GetChildByType("ValvariaCharacterizationViewModel");
-				if (pnachvm != null) {
-					pnachvm.RunCommand("ResetFlashVM", null);
+				IValvariaViewModel characterizationvm = avm.GetChildByType("ValvariaCharacterizationViewModel");
+				if (characterizationvm != null) {
+					characterizationvm.RunCommand("ResetFlashVM", null);
 				}
 			}
 		}
@@ -365,9 +365,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 				}
 				// As in DoFlashAssay, the characterization view model, if any, is reset after the
 				// restore.
-				IValvariaViewModel pnachvm = avm.GetChildByType("ValvariaCharacterizationViewModel");
-				if (pnachvm != null) {
-					pnachvm.RunCommand("ResetFlashVM", null);
+				IValvariaViewModel characterizationvm = avm.GetChildByType("ValvariaCharacterizationViewModel");
+				if (characterizationvm != null) {
+					characterizationvm.RunCommand("ResetFlashVM", null);
 				}
 			}
 		}

@@ -134,11 +134,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         /// </summary>
         public Dictionary<Guid, double> GetAssayVMIDByAssayID(Dictionary<Guid, double> assayiddic)
         {
-            IValvariaDocument caseModel = this.Container.Resolve<IValvariaDocument>();
+            IValvariaDocument document = this.Container.Resolve<IValvariaDocument>();
             Dictionary<Guid, double> resultdictionary = new Dictionary<Guid, double>();
             foreach (KeyValuePair<Guid, double> kvp in assayiddic)
             {
-                IValvariaViewModel model = caseModel.GetAssayViewModelByUUID(kvp.Key);
+                IValvariaViewModel model = document.GetAssayViewModelByUUID(kvp.Key);
                 if (model != null)
                 {
                     resultdictionary.Add(model.DataId, kvp.Value);
@@ -150,11 +150,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
         public List<Guid> GetAssayVMIDByAssayID(List<Guid> assayidlist)
         {
-            IValvariaDocument caseModel = this.Container.Resolve<IValvariaDocument>();
+            IValvariaDocument document = this.Container.Resolve<IValvariaDocument>();
             List<Guid> result = new List<Guid>();
             foreach (Guid vid in assayidlist)
             {
-                IValvariaViewModel model = caseModel.GetAssayViewModelByUUID(vid);
+                IValvariaViewModel model = document.GetAssayViewModelByUUID(vid);
                 result.Add(model == null ? Guid.Empty : model.DataId);
             }
 
@@ -235,14 +235,14 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         /// <summary>
         /// Get assay index
         /// </summary>
-        private string GetIndexByAssayVMID(Guid casevmid, Guid blendassayvmid)
+        private string GetIndexByAssayVMID(Guid casevmid, Guid assayvmid)
         {
             // The loop has no break, so if an ID appeared twice the last position would win.
             var assayVMIDArray = GetAllAssayInCaseForRecord(casevmid).ToArray();
             int arrayNum = -1;
             for (int i = 0; i < assayVMIDArray.Length; ++i)
             {
-                if (assayVMIDArray[i] == blendassayvmid)
+                if (assayVMIDArray[i] == assayvmid)
                 {
                     arrayNum = i;
                 }
@@ -255,8 +255,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
         public Guid GetAssayVMIDByIndex(int index)
         {
-            IValvariaDocument caseModel = this.Container.Resolve<IValvariaDocument>();
-            var assayVMIDArray = GetAllAssayInCaseForRecord(caseModel.GetCurrentCaseModel()?.DataId ?? Guid.Empty).ToArray();
+            IValvariaDocument document = this.Container.Resolve<IValvariaDocument>();
+            var assayVMIDArray = GetAllAssayInCaseForRecord(document.GetCurrentCaseModel()?.DataId ?? Guid.Empty).ToArray();
             // Out-of-range indexes, including any index on a case with no assays, give Guid.Empty
             // rather than throwing. Valid positions are the same zero-based ones that
             // GetIndexByAssayVMID reports.

@@ -170,11 +170,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                                              new List<String> {"casevmid", this.GetJsonDescriptionByAssayVMID(casevmid, sourceassayvmid)});
             IValvariaViewModel assayVM = caseVM.GetChildByUUID(sourceassayvmid);
             if (null != assayVM) {
-                VALVARIACommandGeneralResult cmdScale = new VALVARIACommandGeneralResult();
-                assayVM.RunCommand("Copy", cmdScale);
+                VALVARIACommandGeneralResult cmdresult = new VALVARIACommandGeneralResult();
+                assayVM.RunCommand("Copy", cmdresult);
                 // The "as Guid?" cast yields null for any result that is not a boxed Guid, so a
                 // missing or other-typed result ends in Guid.Empty rather than an exception.
-                Guid? result = cmdScale.Result as Guid?;
+                Guid? result = cmdresult.Result as Guid?;
                 if (result.HasValue)
                     return result.Value;
             }
@@ -197,8 +197,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                                              new List<String> {"casevmid", this.GetJsonDescriptionByAssayVMID(casevmid, sourceassayvmid)});
             IValvariaViewModel assayVM = caseVM.GetChildByUUID(sourceassayvmid);
             if (null != assayVM) {
-                VALVARIACommandGeneralResult cmdScale = new VALVARIACommandGeneralResult();
-                assayVM.RunCommand("Delete", cmdScale);
+                VALVARIACommandGeneralResult cmdresult = new VALVARIACommandGeneralResult();
+                assayVM.RunCommand("Delete", cmdresult);
             }
         }
 
@@ -236,10 +236,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                                              new List<String> {"casevmid", this.GetJsonDescriptionByAssayVMID(casevmid, sourceassayvmid)});
             IValvariaViewModel assayVM = caseVM.GetChildByUUID(sourceassayvmid);
             if (null != assayVM) {
-                VALVARIACommandGeneralResult cmdScale = new VALVARIACommandGeneralResult();
-                assayVM.RunCommand("ExportAssaySummary", cmdScale);
-                if (cmdScale.Result is AssaySummary)
-                    return cmdScale.Result as AssaySummary;
+                VALVARIACommandGeneralResult cmdresult = new VALVARIACommandGeneralResult();
+                assayVM.RunCommand("ExportAssaySummary", cmdresult);
+                if (cmdresult.Result is AssaySummary)
+                    return cmdresult.Result as AssaySummary;
             }
 
             return null;
@@ -264,10 +264,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                     // that was passed in.
                     IValvariaViewModel libsumitemvm = libsummaryvm.Children.FirstOrDefault(v => String.Equals(v.Name, libname));
                     if (null != libsumitemvm) {
-                        VALVARIACommandGeneralResult cmdsclae = new VALVARIACommandGeneralResult();
-                        libsumitemvm.RunCommand("ExportTableModel", cmdsclae);
-                        if (cmdsclae.Result is TableModel)
-                            return cmdsclae.Result as TableModel;
+                        VALVARIACommandGeneralResult cmdresult = new VALVARIACommandGeneralResult();
+                        libsumitemvm.RunCommand("ExportTableModel", cmdresult);
+                        if (cmdresult.Result is TableModel)
+                            return cmdresult.Result as TableModel;
                     }
                 }
             }
@@ -333,10 +333,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                     // The input view model is built before export so the table reflects the
                     // assay's current data.
                     assayinputvm.BuildData();
-                    VALVARIACommandGeneralResult cmdScale = new VALVARIACommandGeneralResult();
-                    assayinputvm.RunCommand("ExportTableModel", cmdScale);
-                    if (cmdScale.Result is TableModel)
-                        return cmdScale.Result as TableModel;
+                    VALVARIACommandGeneralResult cmdresult = new VALVARIACommandGeneralResult();
+                    assayinputvm.RunCommand("ExportTableModel", cmdresult);
+                    if (cmdresult.Result is TableModel)
+                        return cmdresult.Result as TableModel;
                 }
             }
 
@@ -362,10 +362,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                     // Built first for the same reason as the input table: the export should see
                     // current data.
                     assaycharinputvm.BuildData();
-                    VALVARIACommandGeneralResult cmdScale = new VALVARIACommandGeneralResult();
-                    assaycharinputvm.RunCommand("ExportTableModel", cmdScale);
-                    if (cmdScale.Result is TableModel)
-                        return cmdScale.Result as TableModel;
+                    VALVARIACommandGeneralResult cmdresult = new VALVARIACommandGeneralResult();
+                    assaycharinputvm.RunCommand("ExportTableModel", cmdresult);
+                    if (cmdresult.Result is TableModel)
+                        return cmdresult.Result as TableModel;
                 }
             }
 

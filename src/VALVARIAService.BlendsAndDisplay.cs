@@ -20,11 +20,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         {
             IValvariaViewModel casevm = Container.Resolve<IValvariaDocument>()
                 .GetViewModelByUUID(casevmid);
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
             
             VALVARIAServiceTracer.AddInformation("GetOverlapPlotData",
                 new List<Type>() { typeof(System.Guid), typeof(PlotType), typeof(List<System.Guid>), typeof(Dictionary<string, List<string>>), typeof(bool), typeof(VALVARIARecuttingResultList), typeof(string) },
-                new ArrayList() { acse.uuid, type, GetAssayIDByAssayVMID(casevmid, assayvmids), tempRangeDic, isSharpSeparation, recuttingresult, branchname },
+                new ArrayList() { valvariaCase.uuid, type, GetAssayIDByAssayVMID(casevmid, assayvmids), tempRangeDic, isSharpSeparation, recuttingresult, branchname },
                 new List<string>() { "casevmid", null, GetJsonDescriptionByAssayVMID(casevmid, assayvmids), null, null, null, null });
 
             List<System.Guid> assayids = new List<System.Guid>();
@@ -104,10 +104,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         {
             IValvariaViewModel casevm = Container.Resolve<IValvariaDocument>()
                 .GetViewModelByUUID(casevmid);
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
 
             VALVARIAServiceTracer.AddInformation("GetAssayDescriptionDisplaySetting", new List<Type>() { typeof(System.Guid)},
-                new ArrayList() { acse.uuid }, new List<string>() { "casevmid" });
+                new ArrayList() { valvariaCase.uuid }, new List<string>() { "casevmid" });
 
             IValvariaViewModel assaysVM = casevm.GetChildByType("VALVARIAAssaysViewModel");
             if (assaysVM == null)
@@ -129,10 +129,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         {
             IValvariaViewModel casevm = Container.Resolve<IValvariaDocument>()
                 .GetViewModelByUUID(casevmid);
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
 
             VALVARIAServiceTracer.AddInformation("SetAssayDescriptionDisplaySetting", new List<Type>() { typeof(System.Guid), typeof(int), typeof(List<VALVARIAAssayDescriptionInfo>) },
-                new ArrayList() { acse.uuid, index, infos }, new List<string>() { "casevmid", null, null });
+                new ArrayList() { valvariaCase.uuid, index, infos }, new List<string>() { "casevmid", null, null });
 
             IValvariaViewModel assaysVM = casevm.GetChildByType("VALVARIAAssaysViewModel");
             if (assaysVM == null)
@@ -155,10 +155,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         {
             IValvariaViewModel casevm = Container.Resolve<IValvariaDocument>()
                 .GetViewModelByUUID(casevmid);
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
 
             VALVARIAServiceTracer.AddInformation("SetCutPropertyDisplaySetting", new List<Type>() { typeof(System.Guid), typeof(int), typeof(string) },
-                new ArrayList() { acse.uuid, index, cutproperty }, new List<string>() { "casevmid", null, null });
+                new ArrayList() { valvariaCase.uuid, index, cutproperty }, new List<string>() { "casevmid", null, null });
 
             IValvariaViewModel assaysVM = casevm.GetChildByType("VALVARIAAssaysViewModel");
             if (assaysVM == null)
@@ -177,10 +177,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         {
             IValvariaViewModel casevm = Container.Resolve<IValvariaDocument>()
                 .GetViewModelByUUID(casevmid);
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
 
             VALVARIAServiceTracer.AddInformation("RemoveColumnInAssaysSummary", new List<Type>() { typeof(System.Guid), typeof(int) },
-                new ArrayList() { acse.uuid, columnindex }, new List<string>() { "casevmid", null});
+                new ArrayList() { valvariaCase.uuid, columnindex }, new List<string>() { "casevmid", null});
 
             IValvariaViewModel assaysVM = casevm.GetChildByType("VALVARIAAssaysViewModel");
             if (assaysVM == null)
@@ -240,10 +240,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 return;
             }
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
 
             VALVARIAServiceTracer.AddInformation("EditCutPropertyDisplaySetting", new List<Type>() { typeof(System.Guid), typeof(int), typeof(string) },
-                new ArrayList() { acse.uuid, index, cutproperty }, new List<string>() { "casevmid", null, null });
+                new ArrayList() { valvariaCase.uuid, index, cutproperty }, new List<string>() { "casevmid", null, null });
 
             VALVARIACommandGeneralResult result = new VALVARIACommandGeneralResult();
             result.Parameter = index;
@@ -264,10 +264,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 retjson.Add("Message", new JsonPrimitive("No AAM Case"));
                 return retjson.ToString();
             }
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
 
             VALVARIAServiceTracer.AddInformation("GenerateBlendingAssay", new List<Type>() { typeof(System.Guid), typeof(Dictionary<System.Guid, double>), typeof(bool), typeof(string) },
-                new ArrayList() { acse.uuid, GetAssayIDByAssayVMID(casevmid, assayfraction), isweight, assayname}, new List<string>() { "casevmid", GetJsonDescriptionByAssayVMID(casevmid, assayfraction), null, null });
+                new ArrayList() { valvariaCase.uuid, GetAssayIDByAssayVMID(casevmid, assayfraction), isweight, assayname}, new List<string>() { "casevmid", GetJsonDescriptionByAssayVMID(casevmid, assayfraction), null, null });
 
             //create a newVM
             IValvariaViewModel blendsVM = Container.Resolve<IValvariaViewModel>("VALVARIABlendsViewModel");
@@ -310,10 +310,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 retjson.Add("Message", new JsonPrimitive("No AAM Case"));
                 return retjson.ToString();
             }
-            IValvariaCase acse = casevm.GetDataObject() as IValvariaCase;
+            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
 
             VALVARIAServiceTracer.AddInformation("UpdateBlendingAssay", new List<Type>() { typeof(System.Guid), typeof(System.Guid), typeof(Dictionary<System.Guid, double>), typeof(bool), typeof(string) },
-                new ArrayList() { acse.uuid, GetAssayIDByAssayVMID(casevmid, blendassayvmid), GetAssayIDByAssayVMID(casevmid, assayfraction), isweight, assayname }, new List<string>() { "casevmid", GetJsonDescriptionByAssayVMID(casevmid, blendassayvmid), GetJsonDescriptionByAssayVMID(casevmid, assayfraction), null, null });
+                new ArrayList() { valvariaCase.uuid, GetAssayIDByAssayVMID(casevmid, blendassayvmid), GetAssayIDByAssayVMID(casevmid, assayfraction), isweight, assayname }, new List<string>() { "casevmid", GetJsonDescriptionByAssayVMID(casevmid, blendassayvmid), GetJsonDescriptionByAssayVMID(casevmid, assayfraction), null, null });
 
 
             //first, clean the fraction

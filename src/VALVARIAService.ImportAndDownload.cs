@@ -53,10 +53,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 {
                     // The summary child is matched on the UI text libraryname, not on
                     // realLibraryName, using an ordinal comparison.
-                    IValvariaViewModel realibraryvm = summaryvm.Children.FirstOrDefault(v => string.Equals(v.Name, libraryname));
-                    if (realibraryvm != null)
+                    IValvariaViewModel libsumitemvm = summaryvm.Children.FirstOrDefault(v => string.Equals(v.Name, libraryname));
+                    if (libsumitemvm != null)
                     {
-                        realibraryvm.IsDirty = true;
+                        libsumitemvm.IsDirty = true;
                     }
                 }
             }
@@ -144,7 +144,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             // The importer fills ids with the UUIDs of the assays it created. The list is passed
             // in empty and read back afterward.
             importexternal.ExecuteImportExternalAssaySilence(importtype, fullpath, assaynames, ids);
-            var typenames = new List<string>();
+            var assayvmids = new List<string>();
             if (ids.Count > 0)
             {
                 var document = Container.Resolve<IValvariaDocument>();
@@ -154,18 +154,18 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     // Ids with no assay view model are skipped, so "Message" can have fewer
                     // entries than ids.
                     if (assayvm != null)
-                        typenames.Add(assayvm.DataId.ToString());
+                        assayvmids.Add(assayvm.DataId.ToString());
                 }
 
                 var keyvalue = new Dictionary<string, List<string>>();
-                keyvalue.Add("Message", typenames);
+                keyvalue.Add("Message", assayvmids);
                 keyvalue.Add("AssayNames", assaynames);
                 return JsonResultStringCreator.ResultAllString(true, keyvalue);
             }
             else
             {
                 var keyvalue = new Dictionary<string, List<string>>();
-                keyvalue.Add("Message", typenames);
+                keyvalue.Add("Message", assayvmids);
                 keyvalue.Add("AssayNames", assaynames);
                 return JsonResultStringCreator.ResultAllString(false, keyvalue);
             }
@@ -186,12 +186,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         {
             VALVARIAServiceTracer.AddInformation("GetAllDownloadAssay", new List<Type>() { }, new ArrayList() { }, new List<string>() { });
             var downloadvm = Container.Resolve<IValvariaViewModel>("VALVARIADownloadAssayViewModel");
-            VALVARIACommandGeneralResult createresult = new VALVARIACommandGeneralResult();
+            VALVARIACommandGeneralResult downloadresult = new VALVARIACommandGeneralResult();
             downloadvm.RunCommand("InitializeDownloadHistory", null);
-            downloadvm.RunCommand("GetAllDownloadAssay", createresult);
-            if (createresult.Result is TableModel)
+            downloadvm.RunCommand("GetAllDownloadAssay", downloadresult);
+            if (downloadresult.Result is TableModel)
             {
-                return createresult.Result as TableModel;
+                return downloadresult.Result as TableModel;
             }
             return null;
         }
@@ -208,12 +208,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 return (null);
             }
             var downloadvm = Container.Resolve<IValvariaViewModel>("VALVARIADownloadAssayViewModel");
-            VALVARIACommandGeneralResult createresult = new VALVARIACommandGeneralResult();
-            createresult.Parameter = assayurl;
+            VALVARIACommandGeneralResult downloadresult = new VALVARIACommandGeneralResult();
+            downloadresult.Parameter = assayurl;
             // The history is initialized before each download, as in GetAllDownloadAssay.
             downloadvm.RunCommand("InitializeDownloadHistory", null);
-            downloadvm.RunCommand("DownloadAssay", createresult);
-            var resultids = createresult.Result as List<Guid>;
+            downloadvm.RunCommand("DownloadAssay", downloadresult);
+            var resultids = downloadresult.Result as List<Guid>;
             List<Guid> ret = new List<Guid>();
             var document = Container.Resolve<IValvariaDocument>();
             // No id list gives an empty list; an id with no assay view model is left out.
@@ -287,12 +287,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 return Guid.Empty;
             }
-            var manyassays = pimstable.GetChildByType("VALVARIAPimsAssayBranchesViewModel");
-            if (manyassays == null)
+            var branchesvm = pimstable.GetChildByType("VALVARIAPimsAssayBranchesViewModel");
+            if (branchesvm == null)
             {
                 return Guid.Empty;
             }
-            var branch = manyassays.Children.FirstOrDefault(c => string.Equals(c.Name, branchname));
+            var branch = branchesvm.Children.FirstOrDefault(c => string.Equals(c.Name, branchname));
             if (branch == null)
             {
                 return Guid.Empty;
@@ -369,12 +369,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 return string.Empty;
             }
-            IValvariaViewModel casevm = vm.Children.FirstOrDefault(vm2 => string.Equals(vm2.Type, "VALVARIAAssaysViewModel"));
-            if (casevm == null)
+            IValvariaViewModel assayroot = vm.Children.FirstOrDefault(vm2 => string.Equals(vm2.Type, "VALVARIAAssaysViewModel"));
+            if (assayroot == null)
             {
                 return string.Empty;
             }
-            IValvariaViewModel afamvm = casevm.Children.FirstOrDefault(vm2 =>
+            IValvariaViewModel afamvm = assayroot.Children.FirstOrDefault(vm2 =>
             {
                 var valvaria = vm2.GetDataObject() as IValvariaAssay;
                 return valvaria != null && string.Equals(assayname, valvaria.Name);
@@ -405,12 +405,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 return string.Empty;
             }
-            IValvariaViewModel casevm = vm.Children.FirstOrDefault(vm2 => string.Equals(vm2.Type, "VALVARIAAssaysViewModel"));
-            if (casevm == null)
+            IValvariaViewModel assayroot = vm.Children.FirstOrDefault(vm2 => string.Equals(vm2.Type, "VALVARIAAssaysViewModel"));
+            if (assayroot == null)
             {
                 return string.Empty;
             }
-            IValvariaViewModel afamvm = casevm.Children.FirstOrDefault(vm2 =>
+            IValvariaViewModel afamvm = assayroot.Children.FirstOrDefault(vm2 =>
             {
                 var valvaria = vm2.GetDataObject() as IValvariaAssay;
                 return valvaria != null && string.Equals(assayname, valvaria.Name);

@@ -51,13 +51,13 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             {
                 // This path expects the assays node to exist and to have at least two children; a
                 // missing node or fewer children throws here.
-                var elements = vm.Children.FirstOrDefault(vmitem => string.Equals(vmitem.Type, "VALVARIAAssaysViewModel"));
-                Infrastructure.IValvariaAssay assay = elements.Children[0].GetDataObject() as Infrastructure.IValvariaAssay;
+                var assaysVM = vm.Children.FirstOrDefault(vmitem => string.Equals(vmitem.Type, "VALVARIAAssaysViewModel"));
+                Infrastructure.IValvariaAssay assay = assaysVM.Children[0].GetDataObject() as Infrastructure.IValvariaAssay;
                 if (assay != null)
                 {
                     assayids.Add(assay.uuid);
                 }
-                assay = elements.Children[1].GetDataObject() as Infrastructure.IValvariaAssay;
+                assay = assaysVM.Children[1].GetDataObject() as Infrastructure.IValvariaAssay;
                 if (assay != null)
                 {
                     assayids.Add(assay.uuid);
@@ -260,13 +260,13 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             List<Guid> assayids = new List<Guid>();
             if (assayvmids == null)
             {
-                var elements = vm.Children.FirstOrDefault(vmitem => string.Equals(vmitem.Type, "VALVARIAAssaysViewModel"));
-                Infrastructure.IValvariaAssay assay = elements.Children[0].GetDataObject() as Infrastructure.IValvariaAssay;
+                var assaysVM = vm.Children.FirstOrDefault(vmitem => string.Equals(vmitem.Type, "VALVARIAAssaysViewModel"));
+                Infrastructure.IValvariaAssay assay = assaysVM.Children[0].GetDataObject() as Infrastructure.IValvariaAssay;
                 if (assay != null)
                 {
                     assayids.Add(assay.uuid);
                 }
-                assay = elements.Children[1].GetDataObject() as Infrastructure.IValvariaAssay;
+                assay = assaysVM.Children[1].GetDataObject() as Infrastructure.IValvariaAssay;
                 if (assay != null)
                 {
                     assayids.Add(assay.uuid);
@@ -307,12 +307,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                         ret = new VALVARIACommandComplexResult();
                         // The ids are copied into a fresh list, so the view model never holds the
                         // same list object that this method builds.
-                        List<Guid> para1 = new List<Guid>();
-                        para1.AddRange(assayids);
+                        List<Guid> newAssayids = new List<Guid>();
+                        newAssayids.AddRange(assayids);
                         // The cut-quality view model receives its parameters by position: assay
                         // ids, properties, new mapping, old mapping, result list, basis, tower.
                         // Reordering or dropping an Add shifts every later argument.
-                        ret.Parameters.Add(para1);
+                        ret.Parameters.Add(newAssayids);
                         ret.Parameters.Add(propertyparameters);
                         ret.Parameters.Add(newMapping);
                         ret.Parameters.Add(oldMapping);
@@ -349,9 +349,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     {
                         var plotvm = Container.Resolve<IValvariaViewModel>("VALVARIAReCutPropertyProfileViewModel");
                         ret = new VALVARIACommandComplexResult();
-                        List<Guid> para1 = new List<Guid>();
-                        para1.AddRange(assayids);
-                        ret.Parameters.Add(para1);
+                        List<Guid> newAssayids = new List<Guid>();
+                        newAssayids.AddRange(assayids);
+                        ret.Parameters.Add(newAssayids);
                         ret.Parameters.Add(propertyparameters);
                         ret.Parameters.Add(newMapping);
                         ret.Parameters.Add(oldMapping);

@@ -163,12 +163,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             doc.RunCommand("RetrieveViewModelByType", cmdresult);
             if(cmdresult.Result is IValvariaViewModel)//library vm
             {
-                IValvariaViewModel TVAdvancedPropertiesVM = (cmdresult.Result as IValvariaViewModel).GetChildByType("VALVARIAPropertyManagerViewModel");
-                if(TVAdvancedPropertiesVM != null)
+                IValvariaViewModel propertymanagervm = (cmdresult.Result as IValvariaViewModel).GetChildByType("VALVARIAPropertyManagerViewModel");
+                if(propertymanagervm != null)
                 {
                     VALVARIACommandGeneralResult cmdresult1 = new VALVARIACommandGeneralResult();
                     cmdresult1.Parameter = propname;
-                    TVAdvancedPropertiesVM.RunCommand("GetPropertyData", cmdresult1);
+                    propertymanagervm.RunCommand("GetPropertyData", cmdresult1);
                     if(cmdresult1.Result != null)
                     {
                         return cmdresult1.Result.ToString();
@@ -197,12 +197,12 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             doc.RunCommand("RetrieveViewModelByType", cmdresult);
             if (cmdresult.Result is IValvariaViewModel)//library vm
             {
-                IValvariaViewModel TVAdvancedPropertiesVM = (cmdresult.Result as IValvariaViewModel).GetChildByType("VALVARIAPropertyManagerViewModel");
-                if (TVAdvancedPropertiesVM != null)
+                IValvariaViewModel propertymanagervm = (cmdresult.Result as IValvariaViewModel).GetChildByType("VALVARIAPropertyManagerViewModel");
+                if (propertymanagervm != null)
                 {
                     VALVARIACommandGeneralResult cmdresult1 = new VALVARIACommandGeneralResult();
                     cmdresult1.Parameter = propname;
-                    TVAdvancedPropertiesVM.RunCommand("GetPropertyDataInstance", cmdresult1);
+                    propertymanagervm.RunCommand("GetPropertyDataInstance", cmdresult1);
                     if (cmdresult1.Result != null)
                     {
                         // "as" gives null when the command returns some other type. So a non-null

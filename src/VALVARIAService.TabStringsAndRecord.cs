@@ -292,7 +292,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             option.RunMode = VALVARIARunMode.JsonByWebDesign;
         }
 
-        private static void SetUserInfomationInOption(IValvariaOptions option, VALVARIAUserInformation userinfo)
+        private static void SetUserInformationInOption(IValvariaOptions option, VALVARIAUserInformation userinfo)
         {
             // A null user info or an empty path falls back to LocalApplicationData\BelneLia\Aspen
             // Assay Management\. The trailing separator is kept so later code can append file
@@ -464,7 +464,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         /// </summary>
         public void PouseRecord()
         {
-            VALVARIAServiceTracer.PouseRecord();
+            VALVARIAServiceTracer.PauseRecord();
         }
 
         public void ResumeRecord()
@@ -521,9 +521,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             foreach (var assaypair in assayvmiddic)
             {
                 var assayvm = casevm.GetChildByUUID(assaypair.Key);
-                var asssay = assayvm.GetDataObject() as IValvariaAssay;
+                var assay = assayvm.GetDataObject() as IValvariaAssay;
                 // Dictionary.Add throws if two view models resolve to the same assay uuid.
-                results.Add(asssay.uuid, assaypair.Value);
+                results.Add(assay.uuid, assaypair.Value);
             }
             return results;
         }

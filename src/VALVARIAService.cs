@@ -524,14 +524,14 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
             // libraryname is the display text from GetLibraries; the engine lookup needs the
             // internal name.
-            var libraryname2 = VALVARIALibraryConfiguration.GetLibraryNameByUIText(libraryname);
+            var realLibraryName = VALVARIALibraryConfiguration.GetLibraryNameByUIText(libraryname);
             var assayManager = Container.Resolve<IValvariaAssayLibraryManager>();
             if (assayManager == null)
             {
                 return assayguidlist;
             }
 
-            var library = VALVARIALibraryConfiguration.GetEngineLibraryObjectByLibraryName(assayManager, libraryname2);
+            var library = VALVARIALibraryConfiguration.GetEngineLibraryObjectByLibraryName(assayManager, realLibraryName);
             if (library == null)
             {
                 return assayguidlist;
@@ -550,11 +550,11 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     // The name is checked against the case on each pass, and each copy joins the case,
                     // so repeated names in assayname get distinct suffixes.
                     string newname = GetCorrectAssayName(name, valvariaCase);
-                    var aa = library.CopyToCase(name, valvariaCase, newname);
-                    copyIds.Add(aa.uuid);
+                    var copiedAssay = library.CopyToCase(name, valvariaCase, newname);
+                    copyIds.Add(copiedAssay.uuid);
 
                     // The source is recorded as the display text, not the internal library name.
-                    aa.Description.FromSource = libraryname;
+                    copiedAssay.Description.FromSource = libraryname;
                 }
             }
             finally
