@@ -25,8 +25,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 }
                 else if (tmp.GetType() == typeof(JsonObject))
                 {
-                    JsonObject tjs = tmp as JsonObject;
-                    FormatObject(tjs);
+                    FormatObject(tmp as JsonObject);
                 }
                 else if (tmp.GetType() == typeof(JsonPrimitive))
                 {

@@ -117,11 +117,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 
 			IValvariaViewModel avm = vm.GetChildByUUID(assayvmid);
 			if (avm != null) {
-				if (avm != null) {
-					IValvariaViewModel inputvm = avm.Children.FirstOrDefault(vm1 => string.Equals(vm1.Type, "VALVARIAInputViewModel"));
-					if (inputvm != null) {
-						inputvm.RunCommand("EnableEdit", null);
-					}
+				IValvariaViewModel inputvm = avm.Children.FirstOrDefault(vm1 => string.Equals(vm1.Type, "VALVARIAInputViewModel"));
+				if (inputvm != null) {
+					inputvm.RunCommand("EnableEdit", null);
 				}
 			}
 		}
@@ -142,11 +140,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
 
 			IValvariaViewModel avm = vm.GetChildByUUID(assayvmid);
 			if (avm != null) {
-				if (avm != null) {
-					IValvariaViewModel inputvm = avm.Children.FirstOrDefault(vm1 => string.Equals(vm1.Type, "VALVARIAInputViewModel"));
-					if (inputvm != null) {
-						inputvm.RunCommand("EnableEdit", null);
-					}
+				IValvariaViewModel inputvm = avm.Children.FirstOrDefault(vm1 => string.Equals(vm1.Type, "VALVARIAInputViewModel"));
+				if (inputvm != null) {
+					inputvm.RunCommand("EnableEdit", null);
 				}
 			}
 		}

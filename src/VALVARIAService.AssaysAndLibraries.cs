@@ -39,8 +39,6 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                 }
             }
 
-            List<Guid> tobedeleted = new List<Guid>();
-
             // The caller passes the library name as shown in the UI; the engine library and the
             // summary item are both looked up by the internal name this returns.
             String libname = VALVARIALibraryConfiguration.GetLibraryNameByUIText(libraryname);
@@ -62,11 +60,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
                         // time, so the library never gains two assays with the same name from this
                         // call.
                         if (afamassaylib.AssayNames.ToList().Contains(assay.Name)) {
-                            List<String> messages = new List<String>();
                             afamassaylib.UpdateAssayInLibrary(assay.Name, assay);
                         }
                         else {
-                            List<String> messages = new List<String>();
                             afamassaylib.AddToLibrary(assay);
                         }
 
@@ -98,8 +94,6 @@ namespace BelneLia.TorroRex.ServiceHostWrapper {
         /// Returns false when the manager, the library, the case or the assay cannot be resolved.
         /// </summary>
         public Boolean IsSameNameExistInLibrary(Guid casevmid, String libraryname, Guid assayvmid) {
-            List<Guid> tobemodified = new List<Guid>();
-
             String libname = VALVARIALibraryConfiguration.GetLibraryNameByUIText(libraryname);
 
             IValvariaAssayLibraryManager afamassaylibmanager = this.Container.Resolve<IValvariaAssayLibraryManager>();

@@ -524,15 +524,9 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 return false;
             }
 
-            IValvariaCase valvariaCase = casevm.GetDataObject() as IValvariaCase;
-            if (valvariaCase == null)
-            {
-                return false;
-            }
-
             // The case is saved to filepath through SaveAsWithoutOpen, and that call's return
             // value is handed straight back to the caller.
-            return casemgr.SaveAsWithoutOpen(valvariaCase, filepath);
+            return casemgr.SaveAsWithoutOpen(afamcase, filepath);
         }
     }
 }

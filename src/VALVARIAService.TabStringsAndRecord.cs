@@ -272,7 +272,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                     // Each child of ModuleList must be an element carrying an AssemblyName
                     // attribute. A name without ".dll" gets it appended, so "Foo" becomes "<exe
                     // folder>\Foo.dll".
-                    var dllFileName = ((XmlElement)assemblyNameEle).GetAttribute("AssemblyName").ToString();
+                    var dllFileName = ((XmlElement)assemblyNameEle).GetAttribute("AssemblyName");
                     if (!dllFileName.EndsWith(".dll"))
                     {
                         dllFileName += ".dll";
@@ -377,9 +377,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
             assayroot.RunCommand("CharacterMatchWholeCrude", null);
 
-            var result = assayroot.GetDataString("SelectAssay");
-
-            return result;
+            return assayroot.GetDataString("SelectAssay");
         }
 
         /// <summary>
@@ -494,7 +492,6 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 return assayguids;
             }
 
-            var casemodel = casevm.GetDataObject();
             var assayroot = casevm.Children.FirstOrDefault(vm => string.Equals(vm.Type, "VALVARIAAssaysViewModel"));
             if (assayroot == null)
             {

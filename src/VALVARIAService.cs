@@ -4,7 +4,6 @@ using Unity;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Data;
 using System.IO;
 using System.Json;
 using System.Linq;
@@ -161,17 +160,6 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             documents.RunCommand("InitializeGlobalUnitSet", unitSet);
             documents.AddLibraryModel();
 
-            DataTable regTable = new DataTable();
-            regTable.Columns.Add("RegisterType");
-            regTable.Columns.Add("MappedtoType");
-            foreach (IContainerRegistration registration in Container.Registrations)
-            {
-                DataRow regRow = regTable.NewRow();
-                regRow[0] = registration.RegisteredType;
-                regRow[1] = registration.MappedToType;
-                regTable.Rows.Add(regRow);
-            }
-
             SetPimsServiceRunTypeToFMB();
 
             // Progress and message services are swapped for silent ones so later calls from a
@@ -274,8 +262,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             // A null or empty name gives a case named "test".
             if (string.IsNullOrEmpty(casename))
             {
-                var name = "test";
-                vm = documents.AddNewCase(name);
+                vm = documents.AddNewCase("test");
             }
             else
             {

@@ -35,7 +35,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 JsonObject paraInfo = new JsonObject();
                 paraInfo.Add("type", typeList[i].ToString());
                 paraInfo.Add("value", valueList[i] == null ? null : JsonValue.Parse(getJsonByObject(valueList[i])));
-                paraInfo.Add("description", descriptionList[i] == null ? null : descriptionList[i].ToString());
+                paraInfo.Add("description", descriptionList[i]);
                 arrayForParametersInfo.Add(paraInfo);
             }
             record.Add("parameters", arrayForParametersInfo);
@@ -51,7 +51,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
                 }
                 fsw.Seek(-4, SeekOrigin.End);
                 byte[] array = new byte[4];
-                int off = fsw.Read(array, 0, 4);
+                fsw.Read(array, 0, 4);
                 string lastStr = Encoding.UTF8.GetString(array);
                 fsw.Seek(-3, SeekOrigin.End);
                 byte[] add = null;
@@ -147,8 +147,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
 
                 if (!string.IsNullOrEmpty(methodName))
                 {
-                    MethodInfo methodInformation = null;
-                    methodInformation = service.GetType().GetMethod(methodName, typeArray);
+                    MethodInfo methodInformation = service.GetType().GetMethod(methodName, typeArray);
                     if (methodInformation != null)
                     {
                         //invoke
@@ -222,8 +221,7 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         private static object GetValue(VALVARIAService service, string jsonString, Type type, string description)
         {
             DataContractJsonSerializer serializer = new DataContractJsonSerializer(type.IsByRef ? type.GetElementType() : type);
-            string json = jsonString;
-            MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(json));
+            MemoryStream memoryStream = new MemoryStream(Encoding.UTF8.GetBytes(jsonString));
             object returnObj = serializer.ReadObject(memoryStream);
             memoryStream.Close();
             if (string.IsNullOrEmpty(description))
