@@ -206,41 +206,41 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         {
             if (root.ContainsKey("UserInformation"))
             {
-                VALVARIAUserInformation userInfor = new VALVARIAUserInformation();
+                VALVARIAUserInformation userInformation = new VALVARIAUserInformation();
                 var userInfo = root["UserInformation"] as JsonObject;
                 if (userInfo == null)
                 {
-                    return userInfor;
+                    return userInformation;
                 }
 
                 // Each field is copied only when the key exists and holds a value readable as a
                 // string; missing fields keep the defaults of VALVARIAUserInformation.
                 if (userInfo.ContainsKey("DisplayText") && userInfo["DisplayText"] != null && userInfo["DisplayText"].ReadAs(typeof(string)) != null)
                 {
-                    userInfor.DisplayText = userInfo["DisplayText"].ReadAs(typeof(string)).ToString();
+                    userInformation.DisplayText = userInfo["DisplayText"].ReadAs(typeof(string)).ToString();
                 }
 
                 if (userInfo.ContainsKey("DomainPath") && userInfo["DomainPath"] != null && userInfo["DomainPath"].ReadAs(typeof(string)) != null)
                 {
-                    userInfor.DomainPath = userInfo["DomainPath"].ReadAs(typeof(string)).ToString();
+                    userInformation.DomainPath = userInfo["DomainPath"].ReadAs(typeof(string)).ToString();
                 }
 
                 if (userInfo.ContainsKey("CustomerPath") && userInfo["CustomerPath"] != null && userInfo["CustomerPath"].ReadAs(typeof(string)) != null)
                 {
-                    userInfor.CustomerPath = userInfo["CustomerPath"].ReadAs(typeof(string)).ToString();
+                    userInformation.CustomerPath = userInfo["CustomerPath"].ReadAs(typeof(string)).ToString();
                 }
 
                 if (userInfo.ContainsKey("ID") && userInfo["ID"] != null && userInfo["ID"].ReadAs(typeof(string)) != null)
                 {
-                    userInfor.ID = userInfo["ID"].ReadAs(typeof(string)).ToString();
+                    userInformation.ID = userInfo["ID"].ReadAs(typeof(string)).ToString();
                 }
 
                 if (userInfo.ContainsKey("ScdCalculationPath") && userInfo["ScdCalculationPath"] != null && userInfo["ScdCalculationPath"].ReadAs(typeof(string)) != null)
                 {
-                    userInfor.ScdCalculationPath = userInfo["ScdCalculationPath"].ReadAs(typeof(string)).ToString();
+                    userInformation.ScdCalculationPath = userInfo["ScdCalculationPath"].ReadAs(typeof(string)).ToString();
                 }
 
-                return userInfor;
+                return userInformation;
 
             }
 

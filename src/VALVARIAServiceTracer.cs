@@ -190,15 +190,15 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             //泛型
             if (typeString.Contains("List") && typeString.Contains("["))
             {
-                Type kvType = infrastructure.GetType(typeString.Split('[', ']')[1]);
-                return typeof(List<>).MakeGenericType(kvType);
+                Type elementType = infrastructure.GetType(typeString.Split('[', ']')[1]);
+                return typeof(List<>).MakeGenericType(elementType);
             }
             if (typeString.Contains("Dictionary") && typeString.Contains("["))
             {
-                string type1 = typeString.Split('[', ']', ',')[1];
-                string type2 = typeString.Split('[', ']', ',')[2];
-                Type ktype = Type.GetType(type1) == null ? infrastructure.GetType(type1) : Type.GetType(type1);
-                Type vType = Type.GetType(type2) == null ? infrastructure.GetType(type2) : Type.GetType(type2);
+                string keyTypeName = typeString.Split('[', ']', ',')[1];
+                string valueTypeName = typeString.Split('[', ']', ',')[2];
+                Type ktype = Type.GetType(keyTypeName) == null ? infrastructure.GetType(keyTypeName) : Type.GetType(keyTypeName);
+                Type vType = Type.GetType(valueTypeName) == null ? infrastructure.GetType(valueTypeName) : Type.GetType(valueTypeName);
                 return typeof(Dictionary<,>).MakeGenericType(ktype, vType);
             }
             if (typeString.Contains("VALVARIAPropertyData"))
@@ -230,10 +230,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
             }
             IValvariaDocument document = service.Container.Resolve<IValvariaDocument>();
             //特殊情况处理
-            string type0 = GetDescriptionParaType(description);
-            if (!string.IsNullOrEmpty(type0))
+            string descriptionType = GetDescriptionParaType(description);
+            if (!string.IsNullOrEmpty(descriptionType))
             {
-                switch (type0)
+                switch (descriptionType)
                 {
                     case "assayvmid":
                         Guid assayID = GetAssayVMIDByDescription(service, description);

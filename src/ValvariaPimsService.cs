@@ -167,8 +167,8 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         private T Deserialize<T>(string data)
         {
             MemoryStream ms = new MemoryStream(Encoding.UTF8.GetBytes(data));
-            DataContractJsonSerializer json = new DataContractJsonSerializer(typeof(T));
-            return (T)json.ReadObject(ms);
+            DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));
+            return (T)serializer.ReadObject(ms);
         }
 
         /// <summary>
@@ -177,10 +177,10 @@ namespace BelneLia.TorroRex.ServiceHostWrapper
         /// </summary>
         private T DeserializeFile<T>(string fileName)
         {
-            using (FileStream ms = new FileStream(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), fileName), FileMode.Open, FileAccess.Read))
+            using (FileStream stream = new FileStream(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), fileName), FileMode.Open, FileAccess.Read))
             {
-                DataContractJsonSerializer json = new DataContractJsonSerializer(typeof(T));
-                return (T)json.ReadObject(ms);
+                DataContractJsonSerializer serializer = new DataContractJsonSerializer(typeof(T));
+                return (T)serializer.ReadObject(stream);
             }
         }
 
